@@ -1,0 +1,273 @@
+using Telvovio.General;
+using Telvovio.General.ApplicationServer;
+using Telvovio.Security.Service;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Management;
+using System.Text;
+using System.Threading;
+using System.Web;
+
+namespace Telvovio.Psr.Server
+{
+    /// <summary>
+    /// Converts XSL-FO XML to PDF by writing it to a temp file, running fop.bat through cmd.exe and
+    /// reading the produced PDF back.
+    /// </summary>
+    public class GPsrApacheFopXslFoJava : GAppLogic
+    {
+        public byte[] ConvertPDF(byte[] bytes)
+        {
+            return Generovat(bytes);
+        }
+
+        /// <summary>
+        /// Each call uses a fresh GUID file name, so concurrent requests never share input or
+        /// output files in the shared fopTemp folder.
+        /// </summary>
+        public byte[] Generovat(byte[] bytes)
+        {
+            GString path = CreateDirectoryInTemp((GString)"fopTemp");
+            string fileName = string.Format("{0}", Guid.NewGuid());
+            string cestaXml = (string)(path + ((GString)"/") + ((GString)fileName) + ((GString)".xml"));
+            string cestaPDf = (string)(path + ((GString)"/") + ((GString)fileName) + ((GString)".pdf"));
+            UlozSoubor((GString)cestaXml, bytes);
+            string info = ExecuteCommand((GString)cestaXml, (GString)cestaPDf);
+            // Reading happens before cleanup; if FOP produced no PDF, the diagnostic text from
+            // ExecuteCommand goes into the exception and the temp files stay behind.
+            byte[] ret = NacteSoubor((GString)cestaPDf, (GString)info);
+            UkliditPosobe((GString)cestaXml, (GString)cestaPDf);
+
+            return ret;
+        }
+
+        /// <summary>
+        /// Requires an active HttpContext, because the FOP folder is resolved with Request.MapPath.
+        /// Returns a diagnostic string, not the PDF.
+        /// </summary>
+        private string ExecuteCommand(GString CestaXml, GString CestaPDf)
+        {
+            string result = "Zacatek";
+            int exitCode = 99999;
+            string cestaKBataku = "";
+
+            cestaKBataku = HttpContext.Current.Request.MapPath("~/Gin/Psr/App_Lib/ApacheFop/v1");
+            string pomocAr = "";
+            string workingDirectory = "";
+            result = "foldery zalozeny";
+            if (Directory.Exists(cestaKBataku) && File.Exists(cestaKBataku + @"/fop.bat"))
+            {
+                try
+                {
+                    result = "bat existuje";
+                    string cestaXml = (string)CestaXml;
+                    string cestaPDf = (string)CestaPDf;
+
+                    string output = null;
+                    string error = null;
+                    StringBuilder outputBuilder = new StringBuilder();
+                    StringBuilder errorBuilder = new StringBuilder();
+                    // Milliseconds; used both for the process wait and for each stream-drain wait
+                    // below.
+                    int timeout = 60000;
+
+                    using (AutoResetEvent outputWaitHandle = new AutoResetEvent(false))
+                    using (AutoResetEvent errorWaitHandle = new AutoResetEvent(false))
+                    using (Process process = new Process())
+                    {
+                        ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");
+                        // With /k, cmd stays alive after fop finishes, so WaitForExit usually runs
+                        // to the timeout and the process tree is killed afterwards. Paths
+                        // containing spaces are not quoted.
+                        processStartInfo.Arguments = "/k " + cestaKBataku + @"\fop -fo " +
+                                                                cestaXml + " -pdf " + cestaPDf +
+                                                                " -c conf/fop.xconf";
+                        pomocAr = processStartInfo.Arguments.ToString();
+
+                        // The relative "conf/fop.xconf" argument is resolved against this working
+                        // directory.
+                        workingDirectory = cestaKBataku.Replace(@"\\", @"\").Replace(@"\", @"/");
+                        processStartInfo.WorkingDirectory = workingDirectory; 
+                        processStartInfo.CreateNoWindow = true;
+                        processStartInfo.UseShellExecute = false;
+                        processStartInfo.RedirectStandardError = true;
+                        processStartInfo.RedirectStandardOutput = true;
+
+                        process.StartInfo = processStartInfo;
+
+                        try
+                        {
+                            process.OutputDataReceived += (sender, e) =>
+                            {
+                                // A null Data marks end of stream; the wait handle lets the
+                                // finally block wait until all buffered lines have been appended.
+                                if (e.Data == null)
+                                {
+                                    outputWaitHandle.Set();
+                                }
+                                else
+                                {
+                                    outputBuilder.AppendLine(e.Data);
+                                }
+                            };
+                            process.ErrorDataReceived += (sender, e) =>
+                            {
+                                if (e.Data == null)
+                                {
+                                    errorWaitHandle.Set();
+                                }
+                                else
+                                {
+                                    errorBuilder.AppendLine(e.Data);
+                                }
+                            };
+
+                            process.Start();
+
+                            // Both streams are read asynchronously so a full pipe buffer on either
+                            // one cannot block the child process.
+                            process.BeginOutputReadLine();
+                            process.BeginErrorReadLine();
+
+                            if (process.WaitForExit(timeout))
+                            {
+                                // Process completed. Check process.ExitCode here.
+                                exitCode = process.ExitCode;
+                            }
+                            else
+                            {
+                                // Timed out.
+                                 result = "Start neproběhl";
+                            }
+                            // Snapshots are taken before the drain waits in finally, so late lines
+                            // may be missing from the diagnostic text.
+                            output = outputBuilder.ToString();
+                            error = errorBuilder.ToString();
+                        }
+                        finally
+                        {
+                            // Each wait can take up to the full timeout, so one call can block for
+                            // about three minutes in total.
+                            outputWaitHandle.WaitOne(timeout);
+                            errorWaitHandle.WaitOne(timeout);
+                        }
+
+                        result = "Hotovo  :" +
+                            "  ##### output >>" + (string.IsNullOrEmpty(output) ? "(none)" : output) +
+                            " ##### error>>" + (
+                                string.IsNullOrEmpty(error) ? "(none)"
+                                    : error + " ##### ExitCode: " + exitCode.ToString()
+                                , "ExecuteCommand");
+
+                        // Kills fop's child processes as well as cmd, since with /k cmd does not
+                        // exit by itself.
+                        KillProcessAndChildren(process.Id);
+                    }
+                }
+                catch (Exception e)
+                {
+                    throw new GException(XlfConstants.FOP31955047, e);
+                }
+            }
+            else
+            {
+                throw new GException(XlfConstants.FOP31955045);
+            }
+
+            return (string)((GString)"cestaXML " + CestaXml
+                    + ((GString)" ############## | ########## ") + ((GString)"CestaPDf ") + CestaPDf
+                    + ((GString)" ############## | ########## ") + ((GString)"cestaKBataku " + (GString)cestaKBataku)
+                    + ((GString)" ############## | ########## ") + ((GString)"argumrnt " + (GString)pomocAr)
+                    + ((GString)" ############## | ########## ") + ((GString)"workingDirectory " + (GString)workingDirectory)
+                    + ((GString)" ############## | ########## ") + ((GString)" ret:  " + (GString)result));
+        }
+
+        public void UlozSoubor(GString cesta, byte[] data)
+        {
+            File.WriteAllBytes((string)cesta, data);
+        }
+
+        /// <summary>
+        /// Throws with the diagnostic info when the PDF is missing, so the FOP output reaches the
+        /// caller's error.
+        /// </summary>
+        public byte[] NacteSoubor(GString cesta, GString info)
+        {
+            byte[] content = null;
+            if (File.Exists((string)cesta))
+            {
+                content = File.ReadAllBytes((string)cesta);
+            }
+            else
+            {
+                throw new GException(XlfConstants.FOP31955044, info);
+            }
+
+            return content;
+        }
+
+        /// <summary>
+        /// Cleanup failures are swallowed so they never hide the returned PDF.
+        /// </summary>
+        public void UkliditPosobe(GString cestaXml, GString cestaPDf)
+        {
+            try
+            {
+                if (File.Exists((string)cestaXml))
+                {
+                    File.Delete((string)cestaXml);
+                }
+                if (File.Exists((string)cestaPDf))
+                {
+                    File.Delete((string)cestaPDf);
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        public GString CreateDirectoryInTemp(GString direcotryName)
+        {
+            GString vystup = GString.Null;
+            // Backslashes become forward slashes so the paths built later with "/" stay
+            // consistent.
+            GString pathTemp = (GString)GTempFiles.GetTempDirectory().Replace(@"\", @"/");
+            vystup = pathTemp + direcotryName;
+            if (!Directory.Exists((string)vystup))
+            {
+                Directory.CreateDirectory((string)vystup);
+            }
+            return vystup;
+        }
+
+        /// <summary>
+        /// Walks the process tree depth-first through WMI, killing children before their parent.
+        /// Pid 0 is skipped.
+        /// </summary>
+        private static void KillProcessAndChildren(int pid)
+        {
+            if (pid == 0)
+            {
+                return;
+            }
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(
+                    "Select * From Win32_Process Where ParentProcessID=" + pid);
+            ManagementObjectCollection moc = searcher.Get();
+            foreach (ManagementObject mo in moc)
+            {
+                KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
+            }
+            try
+            {
+                Process proc = Process.GetProcessById(pid);
+                proc.Kill();
+            }
+            catch (ArgumentException)
+            {
+                //  Process already exited.
+            }
+        }
+    }
+}
