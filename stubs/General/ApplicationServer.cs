@@ -21,46 +21,38 @@ namespace Telvovio.General.ApplicationServer
     }
 
     /// <summary>
-    /// The running program's context. The settings file is the one named by the environment variable
-    /// TELVOVIO_SETTINGS, else telvovio.settings.json beside the program.
+    /// The running program's context, read from its settings file when it is created: the file that
+    /// the environment variable TELVOVIO_SETTINGS names, else telvovio.settings.json beside the program.
     /// </summary>
     public class GServerContext : IGConfiguration
     {
-        private static JObject settings;
+        private readonly JObject settings;
 
-        private static JObject Settings
+        public GServerContext()
         {
-            get
-            {
-                if (settings == null)
-                {
-                    string path = Environment.GetEnvironmentVariable("TELVOVIO_SETTINGS");
-                    if (string.IsNullOrEmpty(path))
-                        path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "telvovio.settings.json");
-                    settings = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
-                }
-                return settings;
-            }
+            string path = Environment.GetEnvironmentVariable("TELVOVIO_SETTINGS");
+            if (string.IsNullOrEmpty(path))
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "telvovio.settings.json");
+            settings = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : new JObject();
+            Log = new GFileLogger((string)settings["LogFile"]);
         }
 
-        public static string LogFile { get { return (string)Settings["LogFile"]; } }
-
-        public static string ConnectionString
+        public string ConnectionString
         {
             get
             {
-                string connection = (string)Settings["ConnectionString"];
+                string connection = (string)settings["ConnectionString"];
                 if (string.IsNullOrEmpty(connection))
                     throw new GException(0, 0, null, "the settings file names no ConnectionString");
                 return connection;
             }
         }
 
-        public IGLogger Log { get; } = new GFileLogger(LogFile);
+        public IGLogger Log { get; private set; }
 
         public GSessionInfo GetSessionInfo()
         {
-            JToken session = Settings["Session"] ?? new JObject();
+            JToken session = settings["Session"] ?? new JObject();
             return new GSessionInfo { IxsSu = (string)session["IxsSu"], LogPorCislo = new GInt32 { DbValue = (int?)session["LogPorCislo"] } };
         }
 
@@ -68,7 +60,7 @@ namespace Telvovio.General.ApplicationServer
 
         public T GetParameter<T>(string name, T defaultValue)
         {
-            return ConvertParameter((string)Settings["Parameters"]?[name], defaultValue);
+            return ConvertParameter((string)settings["Parameters"]?[name], defaultValue);
         }
 
         public T GetDatabaseParameter<T>(string name, T defaultValue)
@@ -98,7 +90,7 @@ namespace Telvovio.General.ApplicationServer
 
         public GServerContext ServerContext { get { return serverContext ?? (serverContext = new GServerContext()); } }
         public IGLogger Log { get { return ServerContext.Log; } }
-        public GDatabase Database { get { return database ?? (database = new GDatabase(GServerContext.ConnectionString)); } }
+        public GDatabase Database { get { return database ?? (database = new GDatabase(ServerContext.ConnectionString)); } }
         public GSqlQuery Sql { get { return Database.SQL; } }
 
         public void ReinitServerContext() { serverContext = new GServerContext(); }
@@ -255,7 +247,7 @@ namespace Telvovio.General.SecurityService
 
         public IPasswordSecret GetPasswordSecret(string name)
         {
-            using (GDatabase db = new GDatabase(ApplicationServer.GServerContext.ConnectionString))
+            using (GDatabase db = new GDatabase(new ApplicationServer.GServerContext().ConnectionString))
             {
                 string secret = (string)db.SQL.SelectValue("select secret from stub.secrets where name = ?", name);
                 return new PasswordSecret { Exists = secret != null, Secret = secret };

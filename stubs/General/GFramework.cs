@@ -110,7 +110,7 @@ namespace Telvovio.General
     {
         public static IGLogger CurrentClassLogger()
         {
-            return new GFileLogger(ApplicationServer.GServerContext.LogFile);
+            return new ApplicationServer.GServerContext().Log;
         }
     }
 
