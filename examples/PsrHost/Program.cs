@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Telvovio.General;
 using Telvovio.General.ApplicationInterface;
+using Telvovio.General.ApplicationServer;
 
 public static class Program
 {
@@ -30,7 +31,17 @@ public static class Program
             ParameterInfo[] inputs = Inputs(method);
             object[] values = method.GetParameters().Select(p => p.IsOut ? null
                 : Array.IndexOf(inputs, p) < given ? Parse(args[2 + Array.IndexOf(inputs, p)], p.ParameterType) : p.DefaultValue).ToArray();
-            object result = method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type), values);
+            object target = method.IsStatic ? null : Activator.CreateInstance(type);
+            object result;
+            try
+            {
+                result = method.Invoke(target, values);
+            }
+            finally
+            {
+                // The end of the request: the application server closes the service's database.
+                (target as GAppLogic)?.CondDbDisconnect();
+            }
             if (method.GetParameters().Any(p => p.IsOut))
                 result = new { result, outputs = method.GetParameters().Where(p => p.IsOut).ToDictionary(p => p.Name, p => values[p.Position]) };
             Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, Json));
