@@ -19,7 +19,7 @@ start)
         "do \$\$ begin if not exists (select from pg_roles where rolname = 'psr') then create role psr login password 'psr'; end if; end \$\$;"
     runuser -u postgres -- psql -tAc "select 1 from pg_database where datname = '$database'" | grep -q 1 \
         || runuser -u postgres -- createdb -O psr "$database"
-    PGPASSWORD=psr psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U psr -d "$database" -f "$root/db/schema.sql" -f "$root/stubs/stubs.sql"
+    PGPASSWORD=psr PGOPTIONS=--client-min-messages=warning psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U psr -d "$database" -f "$root/db/schema.sql" -f "$root/stubs/stubs.sql"
     ;;
 stop)
     pg_ctlcluster 15 main stop
