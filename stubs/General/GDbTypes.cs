@@ -45,12 +45,15 @@ namespace Telvovio.General
             return m_value == null ? 0 : m_value.GetHashCode();
         }
 
-        /// <summary>Two values are equal when both are null (or a null reference) or both hold equal values.</summary>
+        /// <summary>
+        /// A null reference equals only a null reference; two values are equal when both hold null or
+        /// both hold equal values.
+        /// </summary>
         protected static bool AreEqual(GDbType a, GDbType b)
         {
-            object va = ReferenceEquals(a, null) ? null : a.m_value;
-            object vb = ReferenceEquals(b, null) ? null : b.m_value;
-            return Equals(va, vb);
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return ReferenceEquals(a, b);
+            return Equals(a.m_value, b.m_value);
         }
     }
 
