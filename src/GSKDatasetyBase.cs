@@ -19,7 +19,7 @@ namespace Telvovio.Psr.Server
             string query = (sql == null) ? null : (string)sql;
             // The whole query is URL-encoded into the query string; a null query sends an empty
             // one.
-            var str = wc.DownloadString("https://data.gov.sk/api/action/datastore_search_sql?sql=" + Uri.EscapeDataString(query ?? string.Empty));
+            var str = wc.DownloadString(ServerContext.GetConfiguration().GetParameter("SK-opendata-sql-url", "https://data.gov.sk/api/action/datastore_search_sql") + "?sql=" + Uri.EscapeDataString(query ?? string.Empty));
 
             if(str != null && !String.IsNullOrEmpty(str))
             {

@@ -131,9 +131,7 @@ namespace Telvovio.Psr.Server
                 if (item["ExternalCode"] != null)
                     gItem.ExternalCode = (string)item["ExternalCode"];
 
-                // The presence check uses a different key from the one read, so MetaISCode is
-                // filled only when both keys exist.
-                if (item["Kód MetaISCode"] != null)
+                if (item["MetaISCode"] != null)
                     gItem.MetaISCode = (string)item["MetaISCode"];
 
                 if (item["ServiceName"] != null)

@@ -22,3 +22,21 @@ create table if not exists stub.ele_files (
     description varchar(254),
     content bytea
 );
+
+-- The open-data portal stand-in's dataset of UPVS e-services (stubs/opendata.py).
+create schema if not exists opendata;
+
+create table if not exists opendata."e4de2c28-15a0-4f22-aa70-b27f65cb3f1b" (
+    "_id" serial primary key,
+    "IdServiceInstance" integer,
+    "ExternalCode" text,
+    "MetaISCode" text,
+    "ServiceName" text,
+    "ExtId" text,
+    "InstitutionName" text,
+    "ValidFrom" timestamp,
+    "ValidTo" timestamp,
+    "ServiceUrl" text,
+    "ServiceInfoURL" text,
+    "FormURL" text
+);

@@ -9,9 +9,11 @@ internal static class Db
 {
     public static void Reset()
     {
-        foreach (string table in new[] { "vas.ginssts", "vas.ginsmbx", "vas.wflscer", "vas.ginspod", "vas.wflsfsk", "stub.parameters", "stub.secrets", "stub.ele_files" })
+        foreach (string table in new[] { "vas.ginssts", "vas.ginsmbx", "vas.wflscer", "vas.ginspod", "vas.wflsfsk", "stub.parameters", "stub.secrets", "stub.ele_files", OpenData })
             Exec("delete from " + table);
     }
+
+    public const string OpenData = "opendata.\"e4de2c28-15a0-4f22-aa70-b27f65cb3f1b\"";
 
     public static object Exec(string sql, params object[] args)
     {

@@ -5,8 +5,13 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
 running=$(pg_lsclusters -h | awk '$1 == "15" && $2 == "main" && $4 == "online"')
-bash stubs/services.sh start psr_test
-[ -n "$running" ] || trap 'bash stubs/services.sh stop' EXIT
+bash stubs/services.sh start psr_test 8766
+finish() {
+    kill "$(cat /tmp/telvovio-opendata-8766.pid)" 2>/dev/null || true
+    rm -f /tmp/telvovio-opendata-8766.pid
+    [ -n "$running" ] || pg_ctlcluster 15 main stop
+}
+trap finish EXIT
 dotnet build Telvovio.Psr.slnx -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export TELVOVIO_SETTINGS="$root/tests/telvovio.settings.json" MONO_IOMAP=all
