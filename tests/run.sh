@@ -12,6 +12,10 @@ finish() {
     [ -n "$running" ] || pg_ctlcluster 15 main stop
 }
 trap finish EXIT
+if ! command -v chromium >/dev/null; then
+    apt-get update -qq
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq chromium >/dev/null
+fi
 dotnet build Telvovio.Psr.slnx -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export TELVOVIO_SETTINGS="$root/tests/telvovio.settings.json" MONO_IOMAP=all
