@@ -72,4 +72,23 @@ public class RenderTests
         Assert.Equal(31955053, ((GException)missing.InnerException).Code);
         Assert.Equal(31955058, Assert.Throws<GNonFatalException>(() => Forms.Render(row, CreateEfromEnumType.cet_EditableEform)).Code);
     }
+
+    /// <summary>The PDF kind transforms to XSL-FO and hands it to Apache FOP, which needs ASP.NET's request (see README).</summary>
+    [Fact]
+    public void PdfKindReachesFop()
+    {
+        string fo = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:fo='http://www.w3.org/1999/XSL/Format'>"
+            + "<xsl:template match='/'><fo:root><fo:block><xsl:value-of select='.'/></fo:block></fo:root></xsl:template></xsl:stylesheet>";
+        GWflsfskDto row = Forms.Row((Kind.CLS_F_XSL_FO, fo), (Kind.CLS_F_XML_EDOC, Forms.Template));
+        GException stop = Assert.Throws<GException>(() => Forms.Render(row, CreateEfromEnumType.cet_EditableAndPdf));
+        Assert.Equal(31955059, stop.Code);
+        Assert.Contains("GPsrApacheFopXslFoJava.ExecuteCommand", stop.InnerException.StackTrace);
+    }
+
+    [Fact]
+    public void FoHelperParsesTheXml()
+    {
+        Assert.Null(new GPsrApacheFopXslFo().ConvertPDF(Forms.Bytes("<fo:root xmlns:fo='http://www.w3.org/1999/XSL/Format'/>")));
+        Assert.ThrowsAny<System.Xml.XmlException>(() => new GPsrApacheFopXslFo().ConvertPDF(Forms.Bytes("no xml")));
+    }
 }

@@ -72,4 +72,12 @@ public class UpvsCallTests
         Assert.Equal(GPsrWsTypEnum.FO_CEP, cep.Configuration.WS_Typ);
         Assert.Equal("AB12CD", sts.Configuration.WS_CertHash);
     }
+
+    [Fact]
+    public void DeveloperClientsAskTheStsAndEDeskSendingIsAllowed()
+    {
+        Assert.ThrowsAny<Exception>(() => new GPsrVyvojTestClient().GetEksClient());
+        new GPsrVyvojTest().SpustitTest();
+        Assert.True(new GPsrUtils().IsSendByEDeskAllowed());
+    }
 }
