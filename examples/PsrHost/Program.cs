@@ -1,6 +1,6 @@
 // Does the application server's part for one call: PsrHost <Class> <Method> [arg ...] creates the
 // named class of Telvovio.Psr.Server (or calls the static method), turns each arg into the method's
-// parameter and prints the result as JSON.
+// parameter and prints the result as JSON (for a void method, its arguments as the call left them).
 using System;
 using System.IO;
 using System.Linq;
@@ -42,7 +42,9 @@ public static class Program
                 // The end of the request: the application server closes the service's database.
                 (target as GAppLogic)?.CondDbDisconnect();
             }
-            if (method.GetParameters().Any(p => p.IsOut))
+            if (method.ReturnType == typeof(void))
+                result = values;
+            else if (method.GetParameters().Any(p => p.IsOut))
                 result = new { result, outputs = method.GetParameters().Where(p => p.IsOut).ToDictionary(p => p.Name, p => values[p.Position]) };
             Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, Json));
             return 0;
