@@ -16,7 +16,7 @@ namespace Telvovio.Psr.Interface.UPVSRefEFormService
 
     public enum ServiceClassEnum { GetFormTemplate, GetEFormPackage, TransformRelatedDocumentByType }
 
-    public enum EFormPackageType { metaToPrint, full }
+    public enum EFormPackageType { metaToPrint }
 
     [DataContract]
     public class EFormVersion

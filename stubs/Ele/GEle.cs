@@ -12,7 +12,7 @@ namespace Telvovio.Ele.Interface
 {
     public static class GELEConst
     {
-        public enum GetIXBSetEnum { GetPartOfIXBSET, GetWholeIXBSET }
+        public enum GetIXBSetEnum { GetPartOfIXBSET }
     }
 
     public class GFileIXBRow

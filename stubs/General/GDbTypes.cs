@@ -127,18 +127,11 @@ namespace Telvovio.General
     public class GInt32 : GDbType
     {
         public GInt32() { }
-        public GInt32(int value) { m_value = value; }
 
         public static GInt32 Null { get { return new GInt32(); } }
 
         protected override object Convert(object value) { return System.Convert.ToInt32(value, CultureInfo.InvariantCulture); }
 
-        public static implicit operator GInt32(int value) { return new GInt32(value); }
-        public static bool operator ==(GInt32 a, GInt32 b) { return AreEqual(a, b); }
-        public static bool operator !=(GInt32 a, GInt32 b) { return !AreEqual(a, b); }
-
-        public override bool Equals(object obj) { return base.Equals(obj); }
-        public override int GetHashCode() { return base.GetHashCode(); }
     }
 
     public class GDateTime : GDbType
