@@ -249,7 +249,7 @@ namespace Telvovio.Psr.Server
 
             GPsrEFormProvaider startProv = new GPsrEFormProvaider();
 
-            if (eFormRow.ixs_fsk != null && !eFormRow.ixs_fsk.IsNullOrEmpty)
+            if (eFormRow != null && eFormRow.ixs_fsk != null && !eFormRow.ixs_fsk.IsNullOrEmpty)
             {
                 Loguj("GetFormTemplateFromUpvs -  Ixs_fsk " + eFormRow.ixs_fsk);
             }

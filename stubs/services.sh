@@ -19,7 +19,8 @@ start)
     fi
     runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 -c \
         "do \$\$ begin if not exists (select from pg_roles where rolname = 'psr') then create role psr login password 'psr'; end if; end \$\$;"
-    runuser -u postgres -- psql -tAc "select 1 from pg_database where datname = '$database'" | grep -q 1 \
+    echo "select 1 from pg_database where datname = :'database'" \
+        | runuser -u postgres -- psql -tA -v database="$database" | grep -q 1 \
         || runuser -u postgres -- createdb -O psr "$database"
     PGPASSWORD=psr PGOPTIONS=--client-min-messages=warning psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U psr -d "$database" -f "$root/db/schema.sql" -f "$root/stubs/stubs.sql"
     pidfile=/tmp/telvovio-opendata-$port.pid

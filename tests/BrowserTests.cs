@@ -38,6 +38,9 @@ public class BrowserTests
         string editable = Forms.Render(row, CreateEfromEnumType.cet_EditableEform);
         Assert.Equal("<Form><Name>Template</Name><City>Košice</City></Form>",
             Run(editable, "document.querySelector('[name=\"/Form/City\"]').value = 'Košice'; return SaveXmlAsReturn();"));
+        Assert.Equal("<Form xmlns=\"" + Forms.Xmlns + "\"><Name>Eva</Name><City>Košice</City><Note>kept</Note></Form>",
+            Run(editable, "LoadXmlAsReturnNew('<Form xmlns=\"" + Forms.Xmlns + "\"><Name>Eva</Name><City>Nitra</City><Note>kept</Note></Form>');"
+                + " document.querySelector('[name=\"/Form/City\"]').value = 'Košice'; return SaveXmlAsReturn();"));
 
         string readOnly = Forms.Render(row, CreateEfromEnumType.cet_NoEditableFormForDisplayPrint);
         Assert.Equal("Eva", Run(readOnly, "LoadXmlAsReturnNew('<Form><Name>Eva</Name></Form>'); return document.querySelector('span').textContent;"));

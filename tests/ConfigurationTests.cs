@@ -45,7 +45,7 @@ public class ConfigurationTests
     public void WithoutMailboxTheFilingTreeIsWalkedUpToTheMainMailbox()
     {
         Db.Addresses();
-        Db.Exec("insert into vas.ginspod values ('SU0000000003', 'SU0000000002', 100), ('SU0000000002', 'SU0000000001', 100)");
+        Db.Exec("insert into vas.ginspod values (@p0, @p1, 100), (@p1, @p2, 100)", "SU0000000003", "SU0000000002", "SU0000000001");
         Db.Mailbox("E0000000002", "SU0000000002", "OTHER");
         Db.Mailbox("E0000000001", "SU0000000002", "MAIN", main: 1);
         Db.Mailbox("E0000000003", "SU0000000003", "INACTIVE", active: 0);
@@ -62,7 +62,7 @@ public class ConfigurationTests
         Db.Addresses();
         Assert.Equal(31955026, Assert.Throws<GException>(() => Prepare(new GPsrEks(), new PsrConfiguration { Ws_Mailbox = "unknown" })).Code);
 
-        Db.Exec("insert into vas.ginspod values ('SU0000000003', 'SU0000000003', 100)");
+        Db.Exec("insert into vas.ginspod values (@p0, @p0, 100)", "SU0000000003");
         var loop = Assert.Throws<GNonFatalException>(() => Prepare(new GPsrEks()));
         Assert.Equal(31955061, loop.Code);
     }
@@ -75,7 +75,7 @@ public class ConfigurationTests
         Db.Parameter("gin_upsr_prsxt", "2");
         Db.Parameter("gin_upsr_prsxs", "proxy.test:3128");
         Db.Parameter("gin_upsr_prsxu", "proxyuser");
-        Db.Exec("insert into stub.secrets values ('gin_upsr_prsxp', 'secret')");
+        Db.Exec("insert into stub.secrets values (@p0, @p1)", "gin_upsr_prsxp", "secret");
         PsrConfiguration config = Prepare(new GPsrEks(), new PsrConfiguration { Ws_Mailbox = "E0000012345" });
         Assert.Equal("http://proxy.test:3128/", config.HTTP_ProxyUrl);
         Assert.Equal(GProxyType.Basic, config.HTTP_ProxyAuthType);

@@ -20,8 +20,8 @@ public class OpenDataTests
     private static void Service(string extId, string formUrl, DateTime validFrom, DateTime validTo, string institution)
     {
         Db.Exec("insert into " + Db.OpenData + " (\"IdServiceInstance\", \"ExternalCode\", \"MetaISCode\", \"ServiceName\", \"ExtId\", \"InstitutionName\", \"ValidFrom\", \"ValidTo\", \"ServiceUrl\", \"ServiceInfoURL\", \"FormURL\")"
-            + " values (101, 'EXT-1', 'isvs_5836', 'Všeobecná agenda', @p0, @p1, @p2, @p3, 'https://slovensko.sk/sluzba', 'https://slovensko.sk/info', @p4)",
-            extId, institution, validFrom, validTo, formUrl);
+            + " values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10)",
+            101, "EXT-1", "isvs_5836", "Všeobecná agenda", extId, institution, validFrom, validTo, "https://slovensko.sk/sluzba", "https://slovensko.sk/info", formUrl);
     }
 
     [Fact]

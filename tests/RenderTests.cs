@@ -1,6 +1,7 @@
 using System;
 using Telvovio.Adm.Interface;
 using Telvovio.General;
+using Telvovio.General.ApplicationInterface;
 using Telvovio.Psr.Interface;
 using Telvovio.Psr.Server;
 using Xunit;
@@ -48,8 +49,8 @@ public class RenderTests
         Assert.Contains("value=\"Žilina\"", html);
         Assert.Contains("mapping['meno'] = '/Form/Name';", html);
         Assert.Contains("function LoadXmlFromInput(input)", html);
-        Assert.Contains("GinisLoadNativeXml('<Native><meno>N</meno><mesto>M</mesto></Native>')", html);
-        Assert.Contains("GinisSaveXml('<Form xmlns=\"" + Forms.Xmlns + "\"><Name>Template</Name><City>Nitra</City></Form>', true)", html);
+        Assert.Contains("LoadNativeXmlToFields('<Native><meno>N</meno><mesto>M</mesto></Native>')", html);
+        Assert.Contains("FillXmlFromFields('<Form xmlns=\"" + Forms.Xmlns + "\"><Name>Template</Name><City>Nitra</City></Form>', true)", html);
     }
 
     [Fact]
@@ -57,7 +58,7 @@ public class RenderTests
     {
         GWflsfskDto row = Forms.Row((Kind.CLS_F_XSLT_RO, Forms.ReadOnlyXslt), (Kind.CLS_F_XML_EDOC, Forms.Template), (Kind.CLS_F_XSLT_HTML, Forms.ViewXslt));
         string html = Forms.Render(row, CreateEfromEnumType.cet_NoEditableFormForDisplayPrint);
-        Assert.Contains("/*  */\n\n// Fills the form's fields from an XML string", html);
+        Assert.Contains("/*  */\n\n// The XML last loaded", html);
 
         Db.Exec("update vas.wflsfsk set ixb_xslt_ro = null");
         Assert.Contains("<p id=\"name\">Template</p>", Forms.Render(row, CreateEfromEnumType.cet_NoEditableFormForDisplayPrint));
@@ -71,6 +72,11 @@ public class RenderTests
         Assert.Equal(31955060, missing.Code);
         Assert.Equal(31955053, ((GException)missing.InnerException).Code);
         Assert.Equal(31955058, Assert.Throws<GNonFatalException>(() => Forms.Render(row, CreateEfromEnumType.cet_EditableEform)).Code);
+
+        var nope = new PsrEFoemTransformRequest { TypeOfEform = CreateEfromEnumType.cet_HtmlToDisplay, PospID = "Nope.Form", PospVersion = "1.0" };
+        GException absent = Assert.Throws<GException>(() => new GPsrEFormTransform().CreateEForm(new GServiceReadRequest<PsrEFoemTransformRequest>(nope)));
+        Assert.Equal(31955060, absent.Code);
+        Assert.Equal(31955030, ((GException)absent.InnerException).Code);
     }
 
     /// <summary>The PDF kind transforms to XSL-FO and hands it to Apache FOP, which needs ASP.NET's request (see README).</summary>

@@ -39,7 +39,7 @@ public class TokenCacheTests
         GenericXmlSecurityToken token = Token(DateTime.Now.AddMinutes(-1), DateTime.Now.AddHours(1));
         SecurityToken read = StoreAndRead(token);
         Assert.Equal(token.TokenXml.OuterXml, ((GenericXmlSecurityToken)read).TokenXml.OuterXml);
-        byte[] stored = (byte[])Db.Exec("select sts_xml from vas.ginssts where mailbox = 'E0000012345' and upvs_service = 'EKS' and otisk_cert = 'AB12CD'");
+        byte[] stored = (byte[])Db.Exec("select sts_xml from vas.ginssts where mailbox = @p0 and upvs_service = @p1 and otisk_cert = @p2", "E0000012345", "EKS", "AB12CD");
         Assert.Equal(token.TokenXml.OuterXml, GPsrZip.Unzip(stored));
     }
 

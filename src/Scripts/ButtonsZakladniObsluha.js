@@ -7,7 +7,7 @@ window.addEventListener('load', function () {
             if (typeof SaveXmlAsFile === 'function') {
                 SaveXmlAsFile('form.xml');
             } else {
-                GinisDownload(SaveXmlAsReturn(), 'form.xml');
+                DownloadXml(SaveXmlAsReturn(), 'form.xml');
             }
         });
     }
@@ -17,7 +17,7 @@ window.addEventListener('load', function () {
             if (typeof LoadXmlFromInput === 'function') {
                 LoadXmlFromInput(load);
             } else {
-                GinisReadFile(load, LoadXmlAsReturnNew);
+                ReadFileAsText(load, LoadXmlAsReturnNew);
             }
         });
     }

@@ -2,8 +2,8 @@
 // Fills the fields from the native XML chosen in a file input, or from the native template without one.
 function LoadXmlFromInput(input) {
     if (input && input.files && input.files.length > 0) {
-        GinisReadFile(input, GinisLoadNativeXml);
+        ReadFileAsText(input, LoadNativeXmlToFields);
     } else {
-        GinisLoadNativeXml('templateNativeXmlToReplace');
+        LoadNativeXmlToFields('templateNativeXmlToReplace');
     }
 }

@@ -1,5 +1,5 @@
 /* mapping řádky*/
 // The form's XML as a string: the template filled from the fields by their paths.
 function SaveXmlAsReturn() {
-    return GinisSaveXml('templateSkXmlToReplace', false);
+    return FillXmlFromFields('templateSkXmlToReplace', false);
 }

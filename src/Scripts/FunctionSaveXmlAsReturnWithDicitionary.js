@@ -1,5 +1,5 @@
 /* mapping řádky*/
 // The form's XML as a string: the template filled from the fields, names translated through mapping.
 function SaveXmlAsReturn() {
-    return GinisSaveXml('templateSkXmlToReplace', true);
+    return FillXmlFromFields('templateSkXmlToReplace', true);
 }

@@ -1,19 +1,23 @@
+// The XML last loaded; saving without a template fills the fields back into it.
+var loadedXml = null;
+
 // Fills the form's fields from an XML string: each field takes the value of the element at its path.
 function LoadXmlAsReturnNew(xml) {
+    loadedXml = xml;
     var doc = new DOMParser().parseFromString(xml, 'text/xml');
     var fields = document.querySelectorAll('[name]');
     for (var i = 0; i < fields.length; i++) {
         var name = fields[i].getAttribute('name');
         var path = typeof mapping !== 'undefined' && mapping[name] ? mapping[name] : name;
-        var element = path.charAt(0) === '/' ? GinisFindElement(doc, path, false) : null;
+        var element = path.charAt(0) === '/' ? FindElementAtPath(doc, path, false) : null;
         if (element) {
-            GinisSetFields(name, element.textContent);
+            SetFieldValues(name, element.textContent);
         }
     }
 }
 
 // The element at a path such as /Form/Item[2]/Name, matched by local names; created when create is set.
-function GinisFindElement(doc, path, create) {
+function FindElementAtPath(doc, path, create) {
     var steps = path.split('/').filter(function (step) { return step.length > 0; });
     var node = doc;
     for (var s = 0; s < steps.length && node; s++) {
@@ -35,7 +39,7 @@ function GinisFindElement(doc, path, create) {
     return node;
 }
 
-function GinisSetFields(name, value) {
+function SetFieldValues(name, value) {
     var fields = document.querySelectorAll('[name="' + name + '"]');
     for (var i = 0; i < fields.length; i++) {
         var field = fields[i];
