@@ -25,7 +25,7 @@ function FieldPath(name, translate) {
 // The form's XML, filled from the fields: the template when one was put in, else the XML last loaded,
 // else a new document.
 function FillXmlFromFields(template, translate) {
-    var xml = template.charAt(0) === '<' ? template : typeof loadedXml === 'string' ? loadedXml : null;
+    var xml = template.charAt(0) === '<' ? template : loadedXml;
     var doc = xml
         ? new DOMParser().parseFromString(xml, 'text/xml')
         : document.implementation.createDocument(null, null, null);
