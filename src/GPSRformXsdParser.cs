@@ -32,8 +32,7 @@ namespace Telvovio.Psr.Server
             // Deserialize the uploaded file to an XmlSchema object
             using (MemoryStream xsdStream = new MemoryStream(xsdFileBytes))
             {
-                // Schema problems reported through the callback are ignored, but Compile can still
-                // throw on an invalid schema.
+                // Schema errors reported through the callback are thrown; warnings are ignored.
                 schemaSet.Add(XmlSchema.Read(xsdStream, ValidationCallback));
             }
 
@@ -80,6 +79,8 @@ namespace Telvovio.Psr.Server
         }
         private static void ValidationCallback(object sender, ValidationEventArgs args)
         {
+            if (args.Severity == XmlSeverityType.Error)
+                throw args.Exception;
         }
 
 
@@ -93,7 +94,7 @@ namespace Telvovio.Psr.Server
         {
             List<VygenerujXPathZXMLDto> vystup = new List<VygenerujXPathZXMLDto>();
             XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.LoadXml(Encoding.UTF8.GetString(xsdFileBytes));
+            xmlDoc.Load(new MemoryStream(xsdFileBytes));
 
             // Výběr všech listových uzlů
             XmlNodeList emptyNodes = xmlDoc.SelectNodes("//*[not(*)]");
@@ -423,12 +424,13 @@ namespace Telvovio.Psr.Server
         /// </summary>
         public static string DefaultNamespace = "df";
         /// <summary>
-        /// Prefixes unqualified steps, e.g. "/a/b:c" becomes "/df:a/b:c". Note that [A-z] also
-        /// matches "[\]^_`". Predicates containing other characters are dropped.
+        /// Prefixes unqualified steps, e.g. "/a/b:c" becomes "/df:a/b:c"; attribute steps stay
+        /// unprefixed. Note that [A-z] also matches "[\]^_`". Predicates containing other
+        /// characters are dropped.
         /// </summary>
         public static string UpdateNamespaces(string xPath)
         {
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(?<selector>[//]+)?(?<namespace>[A-z0-9_]+:)?(?<element>[A-z0-9_\[\]]+)");
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"(?<selector>[//]+)?(?<namespace>@|[A-z0-9_.\-]+:)?(?<element>[A-z0-9_.\-\[\]]+)");
             var matches = regex.Matches(xPath);
             var sb = new System.Text.StringBuilder();
             foreach (System.Text.RegularExpressions.Match match in matches)

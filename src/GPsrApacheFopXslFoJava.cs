@@ -33,11 +33,18 @@ namespace Telvovio.Psr.Server
             string cestaXml = (string)(path + ((GString)"/") + ((GString)fileName) + ((GString)".xml"));
             string cestaPDf = (string)(path + ((GString)"/") + ((GString)fileName) + ((GString)".pdf"));
             UlozSoubor((GString)cestaXml, bytes);
-            string info = ExecuteCommand((GString)cestaXml, (GString)cestaPDf);
-            // Reading happens before cleanup; if FOP produced no PDF, the diagnostic text from
-            // ExecuteCommand goes into the exception and the temp files stay behind.
-            byte[] ret = NacteSoubor((GString)cestaPDf, (GString)info);
-            UkliditPosobe((GString)cestaXml, (GString)cestaPDf);
+            byte[] ret;
+            try
+            {
+                string info = ExecuteCommand((GString)cestaXml, (GString)cestaPDf);
+                // Reading happens before cleanup; if FOP produced no PDF, the diagnostic text from
+                // ExecuteCommand goes into the exception, and the temp files are removed as well.
+                ret = NacteSoubor((GString)cestaPDf, (GString)info);
+            }
+            finally
+            {
+                UkliditPosobe((GString)cestaXml, (GString)cestaPDf);
+            }
 
             return ret;
         }
@@ -77,12 +84,11 @@ namespace Telvovio.Psr.Server
                     using (Process process = new Process())
                     {
                         ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd.exe");
-                        // With /k, cmd stays alive after fop finishes, so WaitForExit usually runs
-                        // to the timeout and the process tree is killed afterwards. Paths
-                        // containing spaces are not quoted.
-                        processStartInfo.Arguments = "/k " + cestaKBataku + @"\fop -fo " +
-                                                                cestaXml + " -pdf " + cestaPDf +
-                                                                " -c conf/fop.xconf";
+                        // With /c, cmd exits when fop finishes. The paths are quoted, and the whole
+                        // command is quoted once more, since cmd strips the outer pair of quotes.
+                        processStartInfo.Arguments = "/c \"\"" + cestaKBataku + @"\fop"" -fo """ +
+                                                                cestaXml + "\" -pdf \"" + cestaPDf +
+                                                                "\" -c conf/fop.xconf\"";
                         pomocAr = processStartInfo.Arguments.ToString();
 
                         // The relative "conf/fop.xconf" argument is resolved against this working
@@ -160,8 +166,7 @@ namespace Telvovio.Psr.Server
                                     : error + " ##### ExitCode: " + exitCode.ToString()
                                 , "ExecuteCommand");
 
-                        // Kills fop's child processes as well as cmd, since with /k cmd does not
-                        // exit by itself.
+                        // Kills fop's child processes as well as cmd, should any still run.
                         KillProcessAndChildren(process.Id);
                     }
                 }
@@ -252,12 +257,17 @@ namespace Telvovio.Psr.Server
             {
                 return;
             }
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(
-                    "Select * From Win32_Process Where ParentProcessID=" + pid);
-            ManagementObjectCollection moc = searcher.Get();
-            foreach (ManagementObject mo in moc)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
+                    "Select * From Win32_Process Where ParentProcessID=" + pid))
+            using (ManagementObjectCollection moc = searcher.Get())
             {
-                KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
+                foreach (ManagementObject mo in moc)
+                {
+                    using (mo)
+                    {
+                        KillProcessAndChildren(Convert.ToInt32(mo["ProcessID"]));
+                    }
+                }
             }
             try
             {

@@ -27,7 +27,7 @@ namespace Telvovio.Psr.Server
         switch (this.PsrConfig.HTTP_ProxyAuthType)
         {
           case GProxyType.None:
-            transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.None;
+            transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.Anonymous;
             break;
           case GProxyType.Anonymous:
             transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.Anonymous;

@@ -64,8 +64,8 @@ namespace Telvovio.Psr.Server
 				row = GetFormRowFromDb(req.ixs_fsk, true);
 			}
 
-			// If the row was not found by ixs_fsk, row is null here and the access below throws.
-			if (req.StahovatPokudNeni && islReq.Data.KontrolaZdaJsouStazeneVsechnySoubory)
+			// A row not found by ixs_fsk is returned as null, as without the download check.
+			if (row != null && req.StahovatPokudNeni && islReq.Data.KontrolaZdaJsouStazeneVsechnySoubory)
 			{
 				// Here only null or 0 triggers the download check, which is narrower than the "not
 				// 10" rule used in StartSearchEformRow.

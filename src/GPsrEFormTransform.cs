@@ -278,7 +278,9 @@ namespace Telvovio.Psr.Server
                 string data = Encoding.UTF8.GetString(result);
                 string dec = null;
                 if (cilovyFormat != GEformTemplaFileteUPVSEnum.etfuTyp_XslSablonyEFormFO) {
-                    dec = WebUtility.HtmlDecode(data);
+                    // Entities that would turn escaped text into markup stay as they are.
+                    dec = System.Text.RegularExpressions.Regex.Replace(data, "&#?\\w+;", m =>
+                        WebUtility.HtmlDecode(m.Value).IndexOfAny("<>&\"'".ToCharArray()) < 0 ? WebUtility.HtmlDecode(m.Value) : m.Value);
                 }
                 else {
                     dec = data;

@@ -25,6 +25,7 @@ namespace Telvovio.Psr.Server
         /// </summary>
         protected SecurityToken GetNewStsToken()
         {
+            WSTrustChannelFactory factory = null;
             try
             {
                 Loguj("GetNewStsToken - start");
@@ -36,7 +37,7 @@ namespace Telvovio.Psr.Server
                     Loguj("GetNewStsToken -  WS_Sts_Url :  " + PsrConfig.WS_Sts_Url);
                 }
                 EndpointAddress endPoint = new EndpointAddress(PsrConfig.WS_Sts_Url);
-                WSTrustChannelFactory factory = new WSTrustChannelFactory(binding, endPoint);
+                factory = new WSTrustChannelFactory(binding, endPoint);
                 SetProxyChannelFactory<IWSTrustChannelContract>(factory);
 
                 if (PsrConfig.WS_CertHash != null)
@@ -73,6 +74,8 @@ namespace Telvovio.Psr.Server
 
                 Loguj("GetNewStsToken - send Request");
                 SecurityToken returnedToken = channel.Issue(rst);
+                // Closing the factory closes its channel as well.
+                factory.Close();
                 Loguj("GetNewStsToken - return token");
                 return returnedToken;
             }
@@ -98,6 +101,14 @@ namespace Telvovio.Psr.Server
             {
                 Loguj("GetNewStsToken - Exception :  " + e.Message);
                 throw e;
+            }
+            finally
+            {
+                // After a failure the factory and its channel are aborted; after Close this does nothing.
+                if (factory != null)
+                {
+                    factory.Abort();
+                }
             }
         }
     }

@@ -209,7 +209,9 @@ namespace Telvovio.Psr.Server
                 // The value is filled in before the key. The "/" prefix turns the key into a
                 // rooted path.
                 newString = newString.Replace("value", val);
-                newString = newString.Replace("key", "/" + key);
+                // Only the placeholder is replaced, not "key" inside the value filled in before it.
+                int keyAt = newString.LastIndexOf("key");
+                newString = newString.Remove(keyAt, "key".Length).Insert(keyAt, "/" + key);
 
                 mapArrayNext.Add(newString);
             }

@@ -81,6 +81,13 @@ public class ConfigurationTests
         Assert.Equal(GProxyType.Basic, config.HTTP_ProxyAuthType);
         Assert.Equal("proxyuser", config.HTTP_ProxyLogin);
         Assert.Equal("secret", config.HTTP_ProxyPassword);
+
+        Db.Exec("update stub.parameters set value = @p0 where name = @p1", "0", "gin_upsr_prsxt");
+        GPsrEks eks = new GPsrEks();
+        Prepare(eks, new PsrConfiguration { Ws_Mailbox = "E0000012345" });
+        var transport = new System.ServiceModel.Channels.HttpsTransportBindingElement();
+        eks.SetProxyToHttpsTransportBindingElement(transport);
+        Assert.Equal(System.Net.AuthenticationSchemes.Anonymous, transport.ProxyAuthenticationScheme);
     }
 
     [Fact]

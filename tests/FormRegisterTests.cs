@@ -35,6 +35,7 @@ public class FormRegisterTests
     public void RegisterErrorsKeepTheirCodes()
     {
         Assert.Equal(31955039, Assert.Throws<GArgumentNullException>(() => Find(new GetFormRowRequestDto())).Code);
+        Assert.Null(Find(new GetFormRowRequestDto { ixs_fsk = "FSK000000999", StahovatPokudNeni = true, KontrolaZdaJsouStazeneVsechnySoubory = true }));
         Assert.Equal(31955029, Assert.Throws<GArgumentNullException>(() => new GPsrEFormProvaider().UpdateDbFromDto(new GWflsfskDto(), true)).Code);
         Assert.Equal(31955019, Assert.Throws<GException>(() => new GPsrEFormProvaider().ParseXmlnsPosp("urn:no-version", out GString id, out GString version)).Code);
     }

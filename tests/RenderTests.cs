@@ -22,6 +22,8 @@ public class RenderTests
         string data = "<Form xmlns='" + Forms.Xmlns + "'><Name>Ján</Name></Form>";
         string html = Forms.Render(row, CreateEfromEnumType.cet_HtmlToDisplay, Base64(data));
         Assert.Contains("<p id=\"name\">Ján</p>", html);
+        string markup = Forms.Render(row, CreateEfromEnumType.cet_HtmlToDisplay, Base64("<Form xmlns='" + Forms.Xmlns + "'><Name>&lt;b&gt;Ján&lt;/b&gt;</Name></Form>"));
+        Assert.Contains("<p id=\"name\">&lt;b&gt;Ján&lt;/b&gt;</p>", markup);
         string container = "<XMLDataContainer xmlns='http://data.gov.sk/def/container/xmldatacontainer+xml/1.1'><XMLData>" + data + "</XMLData></XMLDataContainer>";
         Assert.Equal(html, Forms.Render(row, CreateEfromEnumType.cet_HtmlToDisplay, Convert.ToBase64String(Forms.Asic(container))));
     }

@@ -31,6 +31,7 @@ public class XmlTests
         var byName = GPSRXpathGenerate.VygenerujXPathZXML(Bytes(xml));
         Assert.Equal(new[] { "/r[1]/a[1]", "/r[1]/x[1]", "/r[1]/a[2]" }, byName.Select(d => (string)d.Xpath));
         Assert.Equal("2", (string)byName[2].Value);
+        Assert.Equal("Ján", (string)GPSRXpathGenerate.VygenerujXPathZXML(Encoding.UTF8.GetPreamble().Concat(Bytes("<r><a>Ján</a></r>")).ToArray())[0].Value);
 
         var byPosition = GPSRXpathGenerate.VygenerujXPathZXMLNove(Bytes(xml + ""));
         Assert.Equal(new[] { "r[1]/a[1]", "r[1]/x[2]", "r[1]/a[3]" }, byPosition.Select(d => (string)d.Xpath));
@@ -66,6 +67,7 @@ public class XmlTests
     public void UpdateNamespacesPrefixesUnqualifiedSteps()
     {
         Assert.Equal("/df:a/b:c//df:d[1]", GPsrEFormXmlUtils.UpdateNamespaces("/a/b:c//d[1]"));
+        Assert.Equal("/df:First-Name/df:a.b/@id", GPsrEFormXmlUtils.UpdateNamespaces("/First-Name/a.b/@id"));
     }
 
     [Fact]
