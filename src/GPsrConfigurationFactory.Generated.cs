@@ -38,7 +38,7 @@ namespace Telvovio.Psr.Server
 
 		[System.Diagnostics.DebuggerNonUserCode]
 		[System.CodeDom.Compiler.GeneratedCode("GALServerGenerator482", "524.20.0.0")]
-		GMailboxGinsmbxDto ReadMailboxGinsmbxPoodlePODStromu(GString ixs_su, bool newTransaction = false)
+		GMailboxGinsmbxDto ReadMailboxGinsmbxPodlePodStromu(GString ixs_su, bool newTransaction = false)
 		{
 			try
 			{
@@ -46,7 +46,7 @@ namespace Telvovio.Psr.Server
 				{
 					ReinitServerContext();
 				}
-				return Trans_ReadMailboxGinsmbxPoodlePODStromu(ixs_su);
+				return Trans_ReadMailboxGinsmbxPodlePodStromu(ixs_su);
 			}
 			catch (GException)
 			{

@@ -14,8 +14,8 @@ namespace Telvovio.Psr.Server
     /// <summary>
     /// Pokud je v konfiguraci nastavena proxy, nastaví ji na transportní element
     /// </summary>
-    /// <param name="transElmenet"></param>
-    public void SetProxyToHttpsTransportBindingElement(System.ServiceModel.Channels.HttpsTransportBindingElement transElmenet)
+    /// <param name="transportElement"></param>
+    public void SetProxyToHttpsTransportBindingElement(System.ServiceModel.Channels.HttpsTransportBindingElement transportElement)
     {
       Loguj("SetProxyToHttpsTransportBindingElement - start");
       // Without a proxy URL the transport is left as it is, so the system default proxy settings
@@ -27,21 +27,21 @@ namespace Telvovio.Psr.Server
         switch (this.PsrConfig.HTTP_ProxyAuthType)
         {
           case GProxyType.None:
-            transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.Anonymous;
+            transportElement.ProxyAuthenticationScheme = AuthenticationSchemes.Anonymous;
             break;
           case GProxyType.Anonymous:
-            transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.Anonymous;
+            transportElement.ProxyAuthenticationScheme = AuthenticationSchemes.Anonymous;
             break;
           case GProxyType.Basic:
-            transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.Basic;
+            transportElement.ProxyAuthenticationScheme = AuthenticationSchemes.Basic;
             break;
           case GProxyType.Ntlm:
-            transElmenet.ProxyAuthenticationScheme = AuthenticationSchemes.Ntlm;
+            transportElement.ProxyAuthenticationScheme = AuthenticationSchemes.Ntlm;
             break;
         }
         // The default proxy is turned off so that only the configured address is used.
-        transElmenet.UseDefaultWebProxy = false;
-        transElmenet.ProxyAddress = new Uri(this.PsrConfig.HTTP_ProxyUrl);
+        transportElement.UseDefaultWebProxy = false;
+        transportElement.ProxyAddress = new Uri(this.PsrConfig.HTTP_ProxyUrl);
       }
     }
 
@@ -81,14 +81,14 @@ namespace Telvovio.Psr.Server
       if (pomWebProxy != null)
       {
         WebProxy webProxy = pomWebProxy as WebProxy;
-        Telvovio.General.ApplicationInterface.IGConfiguration Configuration = this.ServerContext.GetConfiguration();
+        Telvovio.General.ApplicationInterface.IGConfiguration configuration = this.ServerContext.GetConfiguration();
 
         // The auth type defaults to None when the database parameter is missing.
-        this.PsrConfig.HTTP_ProxyAuthType = (GProxyType)Configuration.GetDatabaseParameter("gin_upsr_prsxt", (int)GProxyType.None);
+        this.PsrConfig.HTTP_ProxyAuthType = (GProxyType)configuration.GetDatabaseParameter("gin_upsr_prsxt", (int)GProxyType.None);
         // The cast assumes the proxy returned is a WebProxy; another IWebProxy type would leave
         // this null.
         this.PsrConfig.HTTP_ProxyUrl = webProxy.Address.ToString();
-        string gin_upsr_prsxu = Configuration.GetDatabaseParameter("gin_upsr_prsxu");
+        string gin_upsr_prsxu = configuration.GetDatabaseParameter("gin_upsr_prsxu");
         // An empty login or password from the database or vault keeps the value already in the
         // config.
         if (gin_upsr_prsxu != null && gin_upsr_prsxu != string.Empty)

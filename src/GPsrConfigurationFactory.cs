@@ -125,11 +125,11 @@ namespace Telvovio.Psr.Server
         }
         else if (this.PsrConfig.Ws_Mailbox == null && this.PsrConfig.WS_CertHash == null)
         {
-          GMailboxGinsmbxDto ginsmbxPoodlePodStromu = this.ReadMailboxGinsmbxPoodlePODStromu(this.ServerContext.GetSessionInfo().IxsSu, false);
-          if (ginsmbxPoodlePodStromu != null)
+          GMailboxGinsmbxDto ginsmbxPodlePodStromu = this.ReadMailboxGinsmbxPodlePodStromu(this.ServerContext.GetSessionInfo().IxsSu, false);
+          if (ginsmbxPodlePodStromu != null)
           {
-            this.PsrConfig.Ws_Mailbox = (string)ginsmbxPoodlePodStromu.mailbox;
-            this.PsrConfig.WS_CertHash = (string)ginsmbxPoodlePodStromu.otisk;
+            this.PsrConfig.Ws_Mailbox = (string)ginsmbxPodlePodStromu.mailbox;
+            this.PsrConfig.WS_CertHash = (string)ginsmbxPodlePodStromu.otisk;
           }
         }
         if (this.PsrConfig.Ws_Mailbox != null)
@@ -204,20 +204,20 @@ namespace Telvovio.Psr.Server
     /// (při více mailboxech jedné SU hlavní, jinak první)
     /// </summary>
     /// <returns>Vrací GinsmbxDto - mailbox, otisk</returns>
-    GMailboxGinsmbxDto Trans_ReadMailboxGinsmbxPoodlePODStromu(GString ixs_su)
+    GMailboxGinsmbxDto Trans_ReadMailboxGinsmbxPodlePodStromu(GString ixs_su)
     {
       GMailboxGinsmbxDto podstromu = (GMailboxGinsmbxDto)null;
-      GString ixs_su1 = ixs_su;
-      int num = 0;
+      GString currentIxsSu = ixs_su;
+      int level = 0;
       // The walk stops at an empty SU or at the root SU "0000SS00000O"; reaching either without
       // finding a mailbox ends in the exception after the loop.
-      while (!ixs_su1.IsNullOrEmpty && ((object)ixs_su1).ToString() != "0000SS00000O")
+      while (!currentIxsSu.IsNullOrEmpty && ((object)currentIxsSu).ToString() != "0000SS00000O")
       {
         Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList -  l_oCurrentIxsSu: {0}", new object[1]
         {
-          (object) ixs_su1
+          (object) currentIxsSu
         });
-        IList<GMailboxGinsmbxDto> ginsmbxPodleIxsSu = this.ReadMailboxGinsmbxPodleIxsSU(ixs_su1, false);
+        IList<GMailboxGinsmbxDto> ginsmbxPodleIxsSu = this.ReadMailboxGinsmbxPodleIxsSU(currentIxsSu, false);
         // Exactly one active type-50 mailbox on this SU is taken as is, without looking at
         // priz_main.
         if (ginsmbxPodleIxsSu != null && ginsmbxPodleIxsSu.Count == 1)
@@ -242,41 +242,41 @@ namespace Telvovio.Psr.Server
         }
         // Throws when the SU has no single active GINSPOD row, so a gap in the filing-office tree
         // stops the walk rather than skipping a level.
-        GPsrGinspodDto ginspod = this.ReadGinspod(ixs_su1, false);
+        GPsrGinspodDto ginspod = this.ReadGinspod(currentIxsSu, false);
         // An SU recorded as its own superior would make the loop repeat forever, so this case is
         // rejected at once with a non-fatal error naming the SU.
-        int num1 = (GString)ixs_su1 == (GString)ginspod.ixs_nad ? 1 : 0;
+        int num1 = (GString)currentIxsSu == (GString)ginspod.ixs_nad ? 1 : 0;
         if (num1 != 0)
         {
           Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA administrace podacího stromu - nadrizen sam sobe! SU:{0}", new object[1]
           {
-            (object) ixs_su1
+            (object) currentIxsSu
           });
           throw new GNonFatalException(31955061, 31954048, new object[1]
           {
-            (object) ixs_su1
+            (object) currentIxsSu
           });
         }
-        ++num;
+        ++level;
         // A cycle longer than one step (A above B, B above A) is not caught by the self-check, so
         // a hard cap of 10000 levels ends the walk instead.
-        if (num > 10000)
+        if (level > 10000)
         {
           Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA podivná administrace podacího stromu - nadrizen sam sobe! SU:{0}", new object[1]
           {
-            (object) ixs_su1
+            (object) currentIxsSu
           });
           throw new GNonFatalException(31955062, 31954047, new object[1]
           {
-            (object) ixs_su1
+            (object) currentIxsSu
           });
         }
         // Moves one level up only after the cycle checks, so each step reads the superior of the
         // SU that was just checked.
-        ixs_su1 = (GString)ginspod.ixs_nad;
+        currentIxsSu = (GString)ginspod.ixs_nad;
         Log.Debug((GLogString)"NadrizeneGinsmbxList:NadrizeneGinsmbxList - 23900003 l_oCurrentIxsSu: {0}", new object[1]
         {
-          (object) ixs_su1
+          (object) currentIxsSu
         });
       }
       if (podstromu == null)
@@ -351,9 +351,9 @@ namespace Telvovio.Psr.Server
       // SOAP 1.2 with WS-Addressing 1.0 is used towards the STS, while the service binding below
       // uses SOAP 1.2 without addressing.
       customBinding.Elements.Add((BindingElement)new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, System.Text.Encoding.UTF8));
-      HttpsTransportBindingElement transElmenet = new HttpsTransportBindingElement();
-      this.SetProxyToHttpsTransportBindingElement(transElmenet);
-      customBinding.Elements.Add((BindingElement)transElmenet);
+      HttpsTransportBindingElement transportElement = new HttpsTransportBindingElement();
+      this.SetProxyToHttpsTransportBindingElement(transportElement);
+      customBinding.Elements.Add((BindingElement)transportElement);
       return customBinding;
     }
 
@@ -374,8 +374,8 @@ namespace Telvovio.Psr.Server
       // are sent with each token request.
       XmlElement node = new XmlDocument().ReadNode(new XElement(xnamespace + "SecondaryParameters", (object)new XElement(xnamespace + "KeyType", (object)"http://docs.oasis-open.org/ws-sx/ws-trust/200512/Bearer"), (object)new XElement(xnamespace + "CanonicalizationAlgorithm", (object)"http://www.w3.org/2001/10/xml-exc-c14n#"), (object)new XElement(xnamespace + "EncryptionAlgorithm", (object)"http://www.w3.org/2001/04/xmlenc#aes256-cbc")).CreateReader()) as XmlElement;
       securityTokenParameters.AdditionalRequestParameters.Add(node);
-      CustomBinding Binding10 = this.GetCertificateBinding();
-      securityTokenParameters.IssuerBinding = (Binding)Binding10;
+      CustomBinding issuerBinding = this.GetCertificateBinding();
+      securityTokenParameters.IssuerBinding = (Binding)issuerBinding;
       securityTokenParameters.IssuerAddress = new EndpointAddress(this.PsrConfig.WS_Sts_Url);
       securityTokenParameters.IssuerMetadataAddress = new EndpointAddress(this.PsrConfig.WS_Sts_Url + "?wsdl");
       TransportSecurityBindingElement securityBindingElement = SecurityBindingElement.CreateIssuedTokenOverTransportBindingElement(securityTokenParameters);
@@ -391,12 +391,12 @@ namespace Telvovio.Psr.Server
         },
         SendTimeout = new TimeSpan(0, 20, 0)
       };
-      HttpsTransportBindingElement transElmenet = new HttpsTransportBindingElement();
+      HttpsTransportBindingElement transportElement = new HttpsTransportBindingElement();
       // Raises the receive limit to int.MaxValue bytes, about 2 GB, so large replies are not
       // refused by the default limit.
-      transElmenet.MaxReceivedMessageSize = (long)int.MaxValue;
-      this.SetProxyToHttpsTransportBindingElement(transElmenet);
-      customBinding.Elements.Add((BindingElement)transElmenet);
+      transportElement.MaxReceivedMessageSize = (long)int.MaxValue;
+      this.SetProxyToHttpsTransportBindingElement(transportElement);
+      customBinding.Elements.Add((BindingElement)transportElement);
       this.Loguj("GetWsBinding  -  End");
       return customBinding;
     }

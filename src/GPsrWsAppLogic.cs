@@ -35,7 +35,7 @@ namespace Telvovio.Psr.Server
             where TRequest : GPsrRequestBaseDto, new()
         {
             Loguj("MakeCall - start");
-            TWSInterface ws = CreateWsChannelTest<TWSInterface>();
+            TWSInterface ws = CreateWsChannelWithToken<TWSInterface>();
             TMethodResult wres = this.Execute<TWSInterface, TMethodResult>(wsChannel: ws, function: function);
             GServiceActionResponse<GPsrResponseDto<TMethodResult>> rsp = CreateServiceResponse(wres);
             Loguj("MakeCall - end");
@@ -89,19 +89,19 @@ namespace Telvovio.Psr.Server
             // one.
             if (stsTokenStr != GString.Null && !stsTokenStr.IsNullOrEmpty)
             {
-                sToken = SerializeToken((string)stsTokenStr);
+                sToken = DeserializeToken((string)stsTokenStr);
                 if (sToken != null)
                 {
                     GDateTime ex;
                     GDateTime now = new GDateTime(DateTime.Now);
                     // nastavuje se minut po vytvoreni tokenu
-                    var validMinutt = ServerContext.GetConfiguration().GetParameter("STS-token-valid-minute", 0);
+                    var validMinutes = ServerContext.GetConfiguration().GetParameter("STS-token-valid-minute", 0);
                     // A nonzero "STS-token-valid-minute" overrides the token's own expiry: with
                     // 30, a token valid from 10:00 is treated as expired after 10:30, whatever its
                     // ValidTo says.
-                    if(validMinutt!=0)
+                    if(validMinutes!=0)
                     {
-                        ex = new GDateTime(sToken.ValidFrom.AddMinutes(validMinutt));
+                        ex = new GDateTime(sToken.ValidFrom.AddMinutes(validMinutes));
                     }
                     else
                     {
@@ -125,7 +125,7 @@ namespace Telvovio.Psr.Server
         protected GString NactiToken(GGinsstsDto stsDto)
         {
             Loguj("NactiToken - start");
-            // The three columns form the cache key, the same ones UlozSTringToken writes as keys;
+            // The three columns form the cache key, the same ones UlozStringToken writes as keys;
             // they must match for a stored token to be found again.
             string sql = "select sts_xml from vas.ginssts where mailbox = ? AND upvs_user = ? AND upvs_service= ?";
             return SelectAndUnzip(Database, sql, stsDto.mailbox, stsDto.upvs_user, stsDto.upvs_service);
@@ -137,11 +137,11 @@ namespace Telvovio.Psr.Server
             stsdto.mailbox = this.PsrConfig.Ws_Mailbox;
             stsdto.upvs_user = this.PsrConfig.Ws_User;
 
-            GString ninicovyEndPoint;
+            GString serviceEndPoint;
             // The cache key uses the endpoint resolved from WS_Typ, not WS_Url, so different URLs
             // of one service type share one cached token.
-            GetEndpointUrl(this.PsrConfig.WS_Typ, out ninicovyEndPoint);
-            stsdto.upvs_service = ninicovyEndPoint;
+            GetEndpointUrl(this.PsrConfig.WS_Typ, out serviceEndPoint);
+            stsdto.upvs_service = serviceEndPoint;
             if (stsdto.mailbox != null && !stsdto.mailbox.IsNullOrEmpty)
                 Loguj("FillDefaultStSDto - stsdto.mailbox : " + stsdto.mailbox);
             if (stsdto.upvs_user != null && !stsdto.upvs_user.IsNullOrEmpty)
@@ -157,25 +157,25 @@ namespace Telvovio.Psr.Server
                 stsDto.mailbox = this.PsrConfig.Ws_Mailbox;
                 stsDto.upvs_user = this.PsrConfig.Ws_User;
 
-            GString ninicovyEndPoint;
-                GetEndpointUrl(this.PsrConfig.WS_Typ, out ninicovyEndPoint);
-                stsDto.upvs_service = ninicovyEndPoint;
+            GString serviceEndPoint;
+                GetEndpointUrl(this.PsrConfig.WS_Typ, out serviceEndPoint);
+                stsDto.upvs_service = serviceEndPoint;
 
                 stsDto.upvs_service_url = this.PsrConfig.WS_Url;
                 stsDto.valid_from = new GDateTime(Token.ValidFrom);
                 stsDto.valid_to = new GDateTime(Token.ValidTo);
                 stsDto.otisk_cert = this.PsrConfig.WS_CertHash;
                 // Only GenericXmlSecurityToken can be stored; another token type fails the cast in
-                // DeserializeToken.
-                string sTokenStr = DeserializeToken(Token);
-                UlozSTringToken(sTokenStr, stsDto, true);
+                // SerializeToken.
+                string sTokenStr = SerializeToken(Token);
+                UlozStringToken(sTokenStr, stsDto, true);
         }
         
-        private void UlozSTringToken(GString Sts_xml, GGinsstsDto stsDto, bool newTransaction)
+        private void UlozStringToken(GString Sts_xml, GGinsstsDto stsDto, bool newTransaction)
         {
             try
             {
-                Loguj("UlozSTringToken - start");
+                Loguj("UlozStringToken - start");
                 GInsertUpdateBuilder insert = new GInsertUpdateBuilder();
                 insert.AddKey("mailbox", stsDto.mailbox);
                 insert.AddKey("upvs_user", stsDto.upvs_user);
@@ -197,12 +197,12 @@ namespace Telvovio.Psr.Server
                     Database.Commit();
                 }
             }
-            catch (Exception sex)
+            catch (Exception ex)
             {
                 // Any failure rolls back both the row and the blob so the cache never holds
                 // metadata without its token.
                 Database.Rollback();
-                throw new GException(31955024, 31954017, sex);
+                throw new GException(31955024, 31954017, ex);
             }
             finally
             {
@@ -212,15 +212,15 @@ namespace Telvovio.Psr.Server
             }
         }
                 
-        protected string DeserializeToken(System.IdentityModel.Tokens.SecurityToken token)
+        protected string SerializeToken(System.IdentityModel.Tokens.SecurityToken token)
         {
             GenericXmlSecurityToken xmlToken = (GenericXmlSecurityToken)token;
             return xmlToken.TokenXml.OuterXml;
         }
 
-        protected SecurityToken SerializeToken(string strToken)
+        protected SecurityToken DeserializeToken(string strToken)
         {
-            Loguj("SerializeToken - start");
+            Loguj("DeserializeToken - start");
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(strToken);
             XmlElement assertionElement = doc.DocumentElement;
@@ -243,9 +243,9 @@ namespace Telvovio.Psr.Server
             return null;
         }
 
-        protected T CreateWsChannelTest<T>()
+        protected T CreateWsChannelWithToken<T>()
         {
-            Loguj("CreateWsChannelTest - start");
+            Loguj("CreateWsChannelWithToken - start");
             GetSecurityToken();
             return CreateWsChannel<T>();
         }
