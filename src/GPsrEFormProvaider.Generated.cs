@@ -187,7 +187,7 @@ namespace Telvovio.Psr.Server
 		[System.Diagnostics.DebuggerNonUserCode]
 		[System.CodeDom.Compiler.GeneratedCode("GALServerGenerator482", "524.20.0.0")]
 		[GTransactionException(31955035, 31954013, typeof(GException))]
-		public GString CallELE(byte[] Data, GString FileName, GString popos, bool bDownloadTest, GString Ix, bool newTransaction = false)
+		public GString CallELE(byte[] Data, GString FileName, GString popis, bool bDownloadTest, GString Ix, bool newTransaction = false)
 		{
 			try
 			{
@@ -195,7 +195,7 @@ namespace Telvovio.Psr.Server
 				{
 					ReinitServerContext();
 				}
-				GString _ret = Trans_Commit_CallELE(Data, FileName, popos, bDownloadTest, Ix);
+				GString _ret = Trans_Commit_CallELE(Data, FileName, popis, bDownloadTest, Ix);
 				if (newTransaction)
 				{
 					Commit();

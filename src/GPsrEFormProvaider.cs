@@ -47,13 +47,13 @@ namespace Telvovio.Psr.Server
 		/// <returns></returns>
 		public static bool JeSouborVGinisDB(GString ixb)
 		{
-			bool jekratkySablona = false;
+			bool jeSoubor = false;
 			// True only for a real stored-file reference: not null, not empty, and not the marker.
 			if (ixb != null && !ixb.IsNullOrEmpty && ixb != UpvsEmpty)
 			{
-				jekratkySablona = true;
+				jeSoubor = true;
 			}
-			return jekratkySablona;
+			return jeSoubor;
 		}
 
 		public GPsrEFormProvaider()

@@ -16,7 +16,6 @@ using Telvovio.Ele.Interface;
 using System.Linq;
 using static Telvovio.Ele.Interface.GELEConst;
 using Telvovio.Security.Service;
-using GAPrepis01 = Telvovio.Psr.Interface.UPVSRefEFormService;
 
 namespace Telvovio.Psr.Server
 {
@@ -189,7 +188,7 @@ namespace Telvovio.Psr.Server
 			if (PoleKeStazeni.Count > 0)
 			{
 				Loguj($@"CheckAndDownloadFilesForFormFromUPVS - stahovani");
-				GAPrepis01.GetEFormPackageRes resFromUPVS = GetFormPackageFromUpvs(form.eform_id, form.eformversion, EFormPackageType.metaToPrint);
+				GetEFormPackageRes resFromUPVS = GetFormPackageFromUpvs(form.eform_id, form.eformversion, EFormPackageType.metaToPrint);
 				Loguj($@"CheckAndDownloadFilesForFormFromUPVS - Request se vrátil");
 				EFormPackageUploadToELEAndSaveToDto(form, PoleKeStazeni, resFromUPVS);
 				// This runs in a new transaction that commits the references even if the caller's
@@ -226,7 +225,7 @@ namespace Telvovio.Psr.Server
 		/// <param name="pospID">Identifikátor eformuláře/posp.</param>
 		/// <param name="pospVersion">Verze eformuláře/posp.</param>
 		/// <returns></returns>
-		public GAPrepis01.GetFormTemplateRes GetFormTemplateFromUpvs(GString pospID, GString pospVersion)
+		public GetFormTemplateRes GetFormTemplateFromUpvs(GString pospID, GString pospVersion)
 		{
 			Loguj($@"GetFormTemplateFromUpvs - start");
 			GPsrEForm eform = new GPsrEForm();
@@ -241,9 +240,9 @@ namespace Telvovio.Psr.Server
 			}
 
 			// Nastavíme požadavek
-			GAPrepis01.GetFormTemplateReq req = new GAPrepis01.GetFormTemplateReq();
+			GetFormTemplateReq req = new GetFormTemplateReq();
 
-			req.FormTemplate = new GAPrepis01.FormTemplateID
+			req.FormTemplate = new FormTemplateID
 			{
 				Identifier = pospID,
 				Version = FillEformVersion(pospVersion)
@@ -252,11 +251,11 @@ namespace Telvovio.Psr.Server
 			{
 				UPsrRequest = new GPsrEFormCallServiceDto
 				{
-					ServiceClass = GAPrepis01.ServiceClassEnum.GetFormTemplate,
+					ServiceClass = ServiceClassEnum.GetFormTemplate,
 					EFormRequest = req
 				}
 			});
-			GAPrepis01.GetFormTemplateRes resFromUpvs = (GAPrepis01.GetFormTemplateRes)eform.CallService(serviceReq).Result.Data.UPsrResponse;
+			GetFormTemplateRes resFromUpvs = (GetFormTemplateRes)eform.CallService(serviceReq).Result.Data.UPsrResponse;
 			// This package call's result is discarded, so each template request also makes a
 			// second registry call.
 			GetFormPackageFromUpvs(pospID, pospVersion, EFormPackageType.metaToPrint);
@@ -272,7 +271,7 @@ namespace Telvovio.Psr.Server
 		/// <param name="pospVersion">Verze eformuláře/posp.</param>
 		/// <param name="eFormPackageType">Tpye balíčku který se chce stáhnout</param>
 		/// <returns></returns>
-		public GAPrepis01.GetEFormPackageRes GetFormPackageFromUpvs(GString pospID, GString pospVersion, GAPrepis01.EFormPackageType eFormPackageType)
+		public GetEFormPackageRes GetFormPackageFromUpvs(GString pospID, GString pospVersion, EFormPackageType eFormPackageType)
 		{
 			GPsrEForm eform = new GPsrEForm();
 			Loguj($@"GetFormPackageFromUpvs - start");
@@ -286,8 +285,8 @@ namespace Telvovio.Psr.Server
 			}
 
 			// Nastavíme požadavek
-			GAPrepis01.GetEFormPackageReq req = new GAPrepis01.GetEFormPackageReq();
-			req.FormTemplate = new GAPrepis01.FormTemplateID
+			GetEFormPackageReq req = new GetEFormPackageReq();
+			req.FormTemplate = new FormTemplateID
 			{
 				Identifier = pospID,
 				Version = FillEformVersion(pospVersion)
@@ -297,16 +296,16 @@ namespace Telvovio.Psr.Server
 			{
 				UPsrRequest = new GPsrEFormCallServiceDto
 				{
-					ServiceClass = GAPrepis01.ServiceClassEnum.GetEFormPackage,
+					ServiceClass = ServiceClassEnum.GetEFormPackage,
 					EFormRequest = req
 				}
 			});
-			GAPrepis01.GetEFormPackageRes resFromUpvs = (GAPrepis01.GetEFormPackageRes)eform.CallService(serviceReq).Result.Data.UPsrResponse;
+			GetEFormPackageRes resFromUpvs = (GetEFormPackageRes)eform.CallService(serviceReq).Result.Data.UPsrResponse;
 
 			return resFromUpvs;
 		}
 
-		private void FormTemplateUploadToELEAndSaveToDto(GWflsfskDto form, List<GEformTemplaFileteUPVSEnum> VycetKeStazeni, GAPrepis01.GetFormTemplateRes resFromUPVS)
+		private void FormTemplateUploadToELEAndSaveToDto(GWflsfskDto form, List<GEformTemplaFileteUPVSEnum> VycetKeStazeni, GetFormTemplateRes resFromUPVS)
 		{
 			if (form.nazev == null || form.nazev.IsNullOrEmpty)
 			{
@@ -359,15 +358,15 @@ namespace Telvovio.Psr.Server
 		/// </summary>
 		/// <param name="form">Řádek z DB</param>
 		/// <param name="VycetKeStazeni">Vyčet souborů, které by se měly stáhnout z balíčku... v případě, že se v balíčku nenašly, tak se označí v db jako neexistující a znovu se nehledají</param>
-		private void EFormPackageUploadToELEAndSaveToDto(GWflsfskDto form, List<GEformTemplaFileteUPVSEnum> VycetKeStazeni, GAPrepis01.GetEFormPackageRes resFromUPVS)
+		private void EFormPackageUploadToELEAndSaveToDto(GWflsfskDto form, List<GEformTemplaFileteUPVSEnum> VycetKeStazeni, GetEFormPackageRes resFromUPVS)
 		{
 			Loguj($@"EFormPackageUploadToELEAndSaveToDto - start");
 
 			// The package bytes are cleaned with RemoveFirstBadCharFromBytes before decoding.
 			// Without this, XDocument.Load would see a leading byte it could reject.
-			byte[] dataCorrec = GPsrUtilsStatic.RemoveFirstBadCharFromBytes(resFromUPVS.FormPackage.Data);
+			byte[] dataCorrected = GPsrUtilsStatic.RemoveFirstBadCharFromBytes(resFromUPVS.FormPackage.Data);
 
-			using (TextReader reader = new StringReader(Encoding.UTF8.GetString(dataCorrec)))
+			using (TextReader reader = new StringReader(Encoding.UTF8.GetString(dataCorrected)))
 			{
 				XDocument _xdoc = XDocument.Load(reader);
 				XmlNamespaceManager _namespaceResolver = GPsrEFormXmlUtils.PripravNamespaceMenager(_xdoc);
@@ -397,10 +396,10 @@ namespace Telvovio.Psr.Server
 					if (manifestFileEntry != null)
 					{
 						Loguj($@"EFormPackageUploadToELEAndSaveToDto - manifestFileEntry je: " + manifestFileEntry.ToString());
-						XElement soubor = VratXmlSoubopru(_xdoc, _namespaceResolver, manifestFileEntry);
+						XElement soubor = VratXmlSouboru(_xdoc, _namespaceResolver, manifestFileEntry);
 						byte[] DataVesouboru = null;
 						string fileName = null;
-						Loguj($@"EFormPackageUploadToELEAndSaveToDto - VratXmlSoubopru final");
+						Loguj($@"EFormPackageUploadToELEAndSaveToDto - VratXmlSouboru final");
 						VytahniDataAInformaceZElementu(manifestFileEntry, soubor, klicNovy, _xdoc, _namespaceResolver, out fileName, out DataVesouboru);
 						// If no bytes were extracted, the property stays empty, so the file is
 						// tried again on the next check.
@@ -465,7 +464,7 @@ namespace Telvovio.Psr.Server
 			return manifestFileEntry;
 		}
 
-		private XElement VratXmlSoubopru(XDocument xdoc, XmlNamespaceManager _namespaceResolver, XElement FileEntry)
+		private XElement VratXmlSouboru(XDocument xdoc, XmlNamespaceManager _namespaceResolver, XElement FileEntry)
 		{
 			// full-path holds an XPath evaluated against the package root, not a file-system path.
 			string path = FileEntry.Attribute("full-path").Value;
@@ -473,7 +472,7 @@ namespace Telvovio.Psr.Server
 			return soubor;
 		}
 
-		private XElement VratXmlSoubopruZCesty(XDocument xdoc, XmlNamespaceManager _namespaceResolver, string fullPath)
+		private XElement VratXmlSouboruZCesty(XDocument xdoc, XmlNamespaceManager _namespaceResolver, string fullPath)
 		{
 			XElement soubor = xdoc.Root.XPathSelectElement(fullPath, _namespaceResolver);
 			return soubor;
@@ -522,12 +521,12 @@ namespace Telvovio.Psr.Server
 						if (sublevel != null)
 						{
 							Loguj($@"VytahniDataAInformaceZElementu - Posp: 2 ");
-							sublevel2 = VratXmlSoubopru(xdoc, _namespaceResolver, sublevel);
+							sublevel2 = VratXmlSouboru(xdoc, _namespaceResolver, sublevel);
 						} 
 						else
 						{
 							Loguj($@"VytahniDataAInformaceZElementu - Posp: 3 ");
-							sublevel2 = VratXmlSoubopruZCesty(xdoc, _namespaceResolver, "//attachmentfile:file[@id='posp.xml']");
+							sublevel2 = VratXmlSouboruZCesty(xdoc, _namespaceResolver, "//attachmentfile:file[@id='posp.xml']");
 						}
 						if(sublevel2 == null)
 						{
@@ -677,18 +676,18 @@ namespace Telvovio.Psr.Server
 		{
 			bool parsovano = false;
 			GString[] split = xmlns.Split('/');
-			int lenght = split.Length;
+			int length = split.Length;
 			double res = 0;
 			// The last path segment must contain a dot and parse as a number once the dot becomes
 			// a comma, so the parse depends on a culture that uses a comma separator. Example:
 			// ".../CLS-UpravyPBZ/2400/1.1" gives pospID "2400" and version "1.1". Any other shape
 			// throws rather than returning false, so the return value is only ever true.
-			if (lenght > 0 && split[lenght - 1].Contains(".") && double.TryParse(split[lenght - 1].Value.Replace(".", ","), out res))
+			if (length > 0 && split[length - 1].Contains(".") && double.TryParse(split[length - 1].Value.Replace(".", ","), out res))
 			{
 				// The identifier is always the segment just before the version. A one-segment
 				// input that passes the check would index at -1 and throw.
-				pospID = split[lenght - 2];
-				pospVersion = split[lenght - 1];
+				pospID = split[length - 2];
+				pospVersion = split[length - 1];
 				parsovano = true;
 			}
 			else
@@ -699,9 +698,9 @@ namespace Telvovio.Psr.Server
 			return parsovano;
 		}
 
-		public static GAPrepis01.EFormVersion FillEformVersion(GString version)
+		public static EFormVersion FillEformVersion(GString version)
 		{
-			GAPrepis01.EFormVersion eFormVersion = new GAPrepis01.EFormVersion();
+			EFormVersion eFormVersion = new EFormVersion();
 			// Only the form "major.minor" fills the version. For example, "1.1" gives Major 1 and
 			// Minor 1. Any other shape leaves the defaults, and a non-numeric part throws.
 			GString[] strVersion = version.Split('.');
@@ -714,7 +713,7 @@ namespace Telvovio.Psr.Server
 		}
 
 		[GTransactionException(31955035, 31954013, typeof(GException))]
-		protected GString Trans_Commit_CallELE(byte[] Data, GString FileName, GString popos, bool bDownloadTest, GString Ix)
+		protected GString Trans_Commit_CallELE(byte[] Data, GString FileName, GString popis, bool bDownloadTest, GString Ix)
 		{
 			Loguj($@"Trans_Commit_CallELE - start |  FileName:{FileName}");
 			GEle gEle = new GEle();
@@ -725,7 +724,7 @@ namespace Telvovio.Psr.Server
 				{
 					// The file is uploaded under the form row key passed as Ix. The returned outIX
 					// is the stored-file reference saved into the row.
-					gEle.UploadFile(ms, FileName, new GString(12), new GString(popos.Left(50)),
+					gEle.UploadFile(ms, FileName, new GString(12), new GString(popis.Left(50)),
 						new GString(12), new GString("888880400001B"), Ix, new GString(12), GString.Null, bDownloadTest,
 						ref outIX, ref outLF);
 				}
@@ -795,15 +794,15 @@ namespace Telvovio.Psr.Server
 
 		public bool IsEformFileInDto(GWflsfskDto formRow, GEformTemplaFileteUPVSEnum enumFile)
 		{
-			bool jeSouBor = false;
+			bool jeSoubor = false;
 			Loguj($@"IsEformFileInDto - start");
 			GString ixb = FindInDtoByEnum(formRow, enumFile); //Zjistíme si ixbečko z db ohledně uložených formulářů
 			if (ixb != null && !ixb.IsNullOrEmpty && ixb != UpvsEmpty)
 			{
-				jeSouBor = true;
+				jeSoubor = true;
 			}
-			Loguj($@"IsEformFileInDto - return {jeSouBor}");
-			return jeSouBor;
+			Loguj($@"IsEformFileInDto - return {jeSoubor}");
+			return jeSoubor;
 		}
 
 		/// <summary>
