@@ -88,17 +88,17 @@ namespace Telvovio.Psr.Server
         /// <summary>
         /// VygenerujXPathZXML.  
         /// </summary>
-        /// <param name="xsdFileBytes"></param>
+        /// <param name="xmlFileBytes"></param>
         /// <returns></returns>
-        public static List<VygenerujXPathZXMLDto> VygenerujXPathZXML(byte[] xsdFileBytes)
+        public static List<VygenerujXPathZXMLDto> VygenerujXPathZXML(byte[] xmlFileBytes)
         {
             List<VygenerujXPathZXMLDto> vystup = new List<VygenerujXPathZXMLDto>();
             XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.Load(new MemoryStream(xsdFileBytes));
+            xmlDoc.Load(new MemoryStream(xmlFileBytes));
 
             // Výběr všech listových uzlů
-            XmlNodeList emptyNodes = xmlDoc.SelectNodes("//*[not(*)]");
-            foreach (XmlNode node in emptyNodes)
+            XmlNodeList leafNodes = xmlDoc.SelectNodes("//*[not(*)]");
+            foreach (XmlNode node in leafNodes)
             {
                 VygenerujXPathZXMLDto itemToList = new VygenerujXPathZXMLDto();
                 itemToList.Xpath = (GString)GetXPath(node);
@@ -445,18 +445,18 @@ namespace Telvovio.Psr.Server
 
         public static System.Xml.XmlNamespaceManager PripravNamespaceMenager(XDocument xdoc)
         {
-            var r = xdoc.Root.CreateNavigator();
+            var navigator = xdoc.Root.CreateNavigator();
             // In-scope declarations include the xml prefix, and an empty key for the default
             // namespace.
-            IDictionary<string, string> x = r.GetNamespacesInScope(System.Xml.XmlNamespaceScope.All);
+            IDictionary<string, string> namespaces = navigator.GetNamespacesInScope(System.Xml.XmlNamespaceScope.All);
 
 
             var namespaceManager = new System.Xml.XmlNamespaceManager(new System.Xml.NameTable());
 
-            // Zkontrolovat, zda je x null
-            if (x != null)
+            // Zkontrolovat, zda je namespaces null
+            if (namespaces != null)
             {
-                foreach (var ns in x)
+                foreach (var ns in namespaces)
                 {
                     namespaceManager.AddNamespace(ns.Key, ns.Value);
                 }

@@ -233,13 +233,13 @@ namespace Telvovio.Psr.Server
             }
         }
 
-        public GString CreateDirectoryInTemp(GString direcotryName)
+        public GString CreateDirectoryInTemp(GString directoryName)
         {
             GString vystup = GString.Null;
             // Backslashes become forward slashes so the paths built later with "/" stay
             // consistent.
             GString pathTemp = (GString)GTempFiles.GetTempDirectory().Replace(@"\", @"/");
-            vystup = pathTemp + direcotryName;
+            vystup = pathTemp + directoryName;
             if (!Directory.Exists((string)vystup))
             {
                 Directory.CreateDirectory((string)vystup);

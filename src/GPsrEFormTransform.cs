@@ -366,15 +366,15 @@ namespace Telvovio.Psr.Server
         /// Metoda pro získání XML z XSLT a Data
         /// </summary>
         /// <param name="xsltBytes">XSLT soubor</param>
-        /// <param name="xmltBytes">Xml data</param>
+        /// <param name="xmlBytes">Xml data</param>
         /// <returns></returns>
-        private byte[] XmlToHtml(byte[] xsltBytes, byte[] xmltBytes)
+        private byte[] XmlToHtml(byte[] xsltBytes, byte[] xmlBytes)
         {
             Loguj("XmlToHtml - start");
 
             byte[] result;
             using (MemoryStream xsltStream = new MemoryStream(xsltBytes))
-            using (MemoryStream xmlStream = new MemoryStream(xmltBytes))
+            using (MemoryStream xmlStream = new MemoryStream(xmlBytes))
             using (MemoryStream resultStream = XmlToHtml(xsltStream, xmlStream))
             {
                 result = resultStream.ToArray();
@@ -735,7 +735,7 @@ namespace Telvovio.Psr.Server
 
         private void TestTransformace(GString pospID, GString pospVersion, GEformTemplaFileteUPVSEnum typTrans)
         {
-            GPsrEForm new1 = new GPsrEForm();
+            GPsrEForm eform = new GPsrEForm();
 
             // nacteme xml z UPVS
             TransformRelatedDocumentByTypeReq trans = new TransformRelatedDocumentByTypeReq();
@@ -747,7 +747,7 @@ namespace Telvovio.Psr.Server
             trans.RelatedDocumentXSLTType = typTrans.ToString("g");
 
             var request = new General.ApplicationInterface.GServiceActionRequest<GPsrRequestDto<GPsrEFormCallServiceDto>>(new GPsrRequestDto<GPsrEFormCallServiceDto>() { UPsrRequest = new GPsrEFormCallServiceDto { ServiceClass = ServiceClassEnum.TransformRelatedDocumentByType, EFormRequest = trans } });
-            var res = new1.CallService(request);
+            var res = eform.CallService(request);
             TransformRelatedDocumentByTypeRes final = ((TransformRelatedDocumentByTypeRes)res.Result.Data.UPsrResponse);
 
 

@@ -111,8 +111,8 @@ namespace Telvovio.Psr.Server
                 // converted through a reader.
                 var xmlDoc = new XmlDocument().ReadNode(parameters.CreateReader()) as XmlElement;
                 issuedSecurityTokenParameters.AdditionalRequestParameters.Add(xmlDoc);
-                var x509 = GetCertificateBinding();
-                issuedSecurityTokenParameters.IssuerBinding = x509;
+                var issuerBinding = GetCertificateBinding();
+                issuedSecurityTokenParameters.IssuerBinding = issuerBinding;
                 issuedSecurityTokenParameters.IssuerAddress = new EndpointAddress("https://identity.dev.gateway.example/sts/wss11x509");
                 issuedSecurityTokenParameters.IssuerMetadataAddress = new EndpointAddress("https://identity.dev.gateway.example/sts/wss11x509?wsdl");
                
