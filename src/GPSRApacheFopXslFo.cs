@@ -18,7 +18,7 @@ namespace Telvovio.Psr.Server
         {
             string targetXML = System.Text.Encoding.UTF8.GetString(bytes);
             System.Web.HttpUtility.HtmlDecode(targetXML);
-            var aaaag = GPsrEFormXmlUtils.ProzeneStringXDocumentem((GString)targetXML);
+            var aaaag = GPsrEFormXmlUtils.ProzeneStringXDocumentem(targetXML);
 
             return null;
         }
@@ -30,26 +30,26 @@ namespace Telvovio.Psr.Server
         {
             GString ret = GString.Null;
 
-            GString FopTempConfig = (GString)@"fop.xconf";
+            GString FopTempConfig = @"fop.xconf";
             JsCodeToFormUtils repo = new JsCodeToFormUtils();
-            GString bytesConfig = (GString)repo.LoadJsFileToForm(@"fop.xconf");
+            GString bytesConfig = repo.LoadJsFileToForm(@"fop.xconf");
             GString tempFont = PrepareTempFont();
-            bytesConfig = (GString)bytesConfig.Value.Replace("FopReplaceCachePath", (string)tempFont);
-            byte[] arrConfig = Encoding.UTF8.GetBytes((string)bytesConfig);
+            bytesConfig = bytesConfig.Value.Replace("FopReplaceCachePath", tempFont);
+            byte[] arrConfig = Encoding.UTF8.GetBytes(bytesConfig);
 
-            GString confFile = (GString)GTempFiles.GetTempDirectory() + FopTempConfig;
-            System.IO.File.WriteAllBytes((string)confFile, arrConfig);
+            GString confFile = GTempFiles.GetTempDirectory() + FopTempConfig;
+            System.IO.File.WriteAllBytes(confFile, arrConfig);
             return confFile;
         }
         private GString PrepareTempFont()
         {
             GString ret = GString.Null;
-            GString FopTemFontCache = (GString)"fop-fonts.cache";
+            GString FopTemFontCache = "fop-fonts.cache";
             string tmpDir = GTempFiles.GetTempDirectory();
             tmpDir = tmpDir.Replace(@"\", @"/");
             // For example, temp dir "C:/tmp/" gives "file:/C:/tmp/fop-fonts.cache"; this assumes
             // the temp path ends with a separator.
-            return (GString)("file:/" + tmpDir) + FopTemFontCache;
+            return "file:/" + tmpDir + FopTemFontCache;
         }
     }
 }

@@ -74,7 +74,7 @@ namespace Telvovio.Psr.Server
             else
             {
                 // Simple-typed elements are leaves; complex types without a sequence add nothing.
-                XpathList.Add((GString)path);
+                XpathList.Add(path);
             }
         }
         private static void ValidationCallback(object sender, ValidationEventArgs args)
@@ -101,8 +101,8 @@ namespace Telvovio.Psr.Server
             foreach (XmlNode node in leafNodes)
             {
                 VygenerujXPathZXMLDto itemToList = new VygenerujXPathZXMLDto();
-                itemToList.Xpath = (GString)GetXPath(node);
-                itemToList.Value = (GString)node.InnerText;
+                itemToList.Xpath = GetXPath(node);
+                itemToList.Value = node.InnerText;
                 vystup.Add(itemToList);
             }
             return vystup;
@@ -167,7 +167,7 @@ namespace Telvovio.Psr.Server
             foreach (var path in nodePaths)
             {
                 VygenerujXPathZXMLDto itemToList = new VygenerujXPathZXMLDto();
-                itemToList.Xpath = (GString)path;
+                itemToList.Xpath = path;
                 vystup.Add(itemToList);
             }
             return vystup;
@@ -201,14 +201,14 @@ namespace Telvovio.Psr.Server
             GString retVal = GString.Null;
             XElement node = FindNodeInXML(xml, nodeName);
             if (node != null)
-                retVal = (GString)node.Value;
+                retVal = node.Value;
             return retVal;
         }
 
         public static XElement FindNodeInXML(GString xml, GString nodeName)
         {
             XElement retVal = null;
-            using (TextReader tr = new StringReader((string)xml))
+            using (TextReader tr = new StringReader(xml))
             {
                 retVal = FindNodeInXML(XDocument.Load(tr), nodeName);
             }
@@ -219,7 +219,7 @@ namespace Telvovio.Psr.Server
             GString retVal = GString.Null;
             XElement node = FindNodeInXML(xmlDoc, nodeName);
             if (node != null)
-                retVal = (GString)node.Value;
+                retVal = node.Value;
             return retVal;
         }
 
@@ -233,7 +233,7 @@ namespace Telvovio.Psr.Server
             GString retVal = GString.Null;
             XElement node = FindNodeInXML(xmlEle, nodeName);
             if (node != null)
-                retVal = (GString)node.Value;
+                retVal = node.Value;
             return retVal;
         }
 
@@ -247,7 +247,7 @@ namespace Telvovio.Psr.Server
             GString retVal = GString.Null;
             XElement node = FindSingleNodeInXML(xmlDoc, nodeName);
             if (node != null)
-                retVal = (GString)node.Value;
+                retVal = node.Value;
             return retVal;
         }
 
@@ -273,14 +273,14 @@ namespace Telvovio.Psr.Server
                 GString pospVersionLocal = GString.Null;
                 GPsrEFormProvaider fromProvaider = new GPsrEFormProvaider();
 
-                XAttribute attr = node.Attribute((XName)(@"xmlns"));
+                XAttribute attr = node.Attribute(@"xmlns");
                 if (attr != null)
                 {
 
                     try
                     {
                         string pomocAttr = attr.Value;
-                        fromProvaider.ParseXmlnsPosp((GString)pomocAttr, out pospIDLocal, out pospVersionLocal);
+                        fromProvaider.ParseXmlnsPosp(pomocAttr, out pospIDLocal, out pospVersionLocal);
                         pospID = pospIDLocal;
                         pospVersion = pospVersionLocal;
                         // A parse failure on xmlns is swallowed and the other attributes are
@@ -301,7 +301,7 @@ namespace Telvovio.Psr.Server
                         Log.Debug($"FindPospIdAndPospVersionFromXmlnsNode Node dohledáno v {atr.Name}");
                         string pomocAttr = atr.Value;
                         // Not wrapped in try, so a parse failure on this fallback path propagates.
-                        fromProvaider.ParseXmlnsPosp((GString)pomocAttr, out pospIDLocal, out pospVersionLocal);
+                        fromProvaider.ParseXmlnsPosp(pomocAttr, out pospIDLocal, out pospVersionLocal);
                         pospID = pospIDLocal;
                         pospVersion = pospVersionLocal;
                         break;
@@ -310,7 +310,7 @@ namespace Telvovio.Psr.Server
                 Log.Debug($"FindPospIdAndPospVersionFromXmlnsNode Node nedohledáno ani v ostatních attriburech {node.ToString()}");
 
 
-                if (pospID == (GString)null || pospID.IsNullOrEmpty || pospVersion == (GString)null || pospVersion.IsNullOrEmpty)
+                if (pospID == null || pospID.IsNullOrEmpty || pospVersion == null || pospVersion.IsNullOrEmpty)
                 {
                     throw new GException(XlfConstants.PSR31955065);
                 }
@@ -323,7 +323,7 @@ namespace Telvovio.Psr.Server
         public static bool IsSigned(XElement node)
         {
             bool retVal = false;
-            GString strVal = GetAttributeValue(node, (GString)@"IsSigned");
+            GString strVal = GetAttributeValue(node, @"IsSigned");
             // Only the exact, case-sensitive string "true" counts as signed.
             if (!strVal.IsNullOrEmpty)
                 if (strVal == (GString)@"true")
@@ -336,12 +336,12 @@ namespace Telvovio.Psr.Server
             GString retVal = GString.Null;
             if (node != null)
             {
-                XAttribute attr = node.Attribute((XName)((GString)AtrName).ToString());
+                XAttribute attr = node.Attribute(AtrName.ToString());
                 if (attr != null)
                 {
                     string pomocAttr = attr.Value;
                     if (pomocAttr != null)
-                        retVal = (GString)pomocAttr;
+                        retVal = pomocAttr;
                 }
             }
             return retVal;
@@ -356,9 +356,9 @@ namespace Telvovio.Psr.Server
         public static GString ProzeneStringXDocumentem(GString xml)
         {
             GString ret = null;
-            using (TextReader tr = new StringReader((string)xml))
+            using (TextReader tr = new StringReader(xml))
             {
-                ret = (GString)XDocument.Load(tr).Root.ToString();
+                ret = XDocument.Load(tr).Root.ToString();
             }
             return ret;
         }
@@ -385,12 +385,12 @@ namespace Telvovio.Psr.Server
             try
             {
                 string jmenneDomeny = @"schemas.gov.sk/form";
-                using (TextReader tr = new StringReader((string)xml))
+                using (TextReader tr = new StringReader(xml))
                 {
                     XDocument xdoc = XDocument.Load(tr);
-                    if (xdoc.Root.Attribute((XName)"xmlns") != null)
+                    if (xdoc.Root.Attribute("xmlns") != null)
                     {
-                        if (xdoc.Root.Attribute((XName)"xmlns").Value.Contains(jmenneDomeny))
+                        if (xdoc.Root.Attribute("xmlns").Value.Contains(jmenneDomeny))
                         { retval = true; }
                     }
                     else

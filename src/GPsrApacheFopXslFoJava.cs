@@ -28,22 +28,22 @@ namespace Telvovio.Psr.Server
         /// </summary>
         public byte[] Generovat(byte[] bytes)
         {
-            GString path = CreateDirectoryInTemp((GString)"fopTemp");
+            GString path = CreateDirectoryInTemp("fopTemp");
             string fileName = string.Format("{0}", Guid.NewGuid());
-            string cestaXml = (string)(path + ((GString)"/") + ((GString)fileName) + ((GString)".xml"));
-            string cestaPDf = (string)(path + ((GString)"/") + ((GString)fileName) + ((GString)".pdf"));
-            UlozSoubor((GString)cestaXml, bytes);
+            string cestaXml = path + "/" + fileName + ".xml";
+            string cestaPDf = path + "/" + fileName + ".pdf";
+            UlozSoubor(cestaXml, bytes);
             byte[] ret;
             try
             {
-                string info = ExecuteCommand((GString)cestaXml, (GString)cestaPDf);
+                string info = ExecuteCommand(cestaXml, cestaPDf);
                 // Reading happens before cleanup; if FOP produced no PDF, the diagnostic text from
                 // ExecuteCommand goes into the exception, and the temp files are removed as well.
-                ret = NacteSoubor((GString)cestaPDf, (GString)info);
+                ret = NacteSoubor(cestaPDf, info);
             }
             finally
             {
-                UkliditPosobe((GString)cestaXml, (GString)cestaPDf);
+                UkliditPosobe(cestaXml, cestaPDf);
             }
 
             return ret;
@@ -68,8 +68,8 @@ namespace Telvovio.Psr.Server
                 try
                 {
                     result = "bat existuje";
-                    string cestaXml = (string)CestaXml;
-                    string cestaPDf = (string)CestaPDf;
+                    string cestaXml = CestaXml;
+                    string cestaPDf = CestaPDf;
 
                     string output = null;
                     string error = null;
@@ -180,17 +180,17 @@ namespace Telvovio.Psr.Server
                 throw new GException(XlfConstants.FOP31955045);
             }
 
-            return (string)((GString)"cestaXML " + CestaXml
-                    + ((GString)" ############## | ########## ") + ((GString)"CestaPDf ") + CestaPDf
-                    + ((GString)" ############## | ########## ") + ((GString)"cestaKBataku " + (GString)cestaKBataku)
-                    + ((GString)" ############## | ########## ") + ((GString)"argumrnt " + (GString)pomocAr)
-                    + ((GString)" ############## | ########## ") + ((GString)"workingDirectory " + (GString)workingDirectory)
-                    + ((GString)" ############## | ########## ") + ((GString)" ret:  " + (GString)result));
+            return "cestaXML " + CestaXml
+                    + " ############## | ########## " + "CestaPDf " + CestaPDf
+                    + " ############## | ########## " + "cestaKBataku " + cestaKBataku
+                    + " ############## | ########## " + "argumrnt " + pomocAr
+                    + " ############## | ########## " + "workingDirectory " + workingDirectory
+                    + " ############## | ########## " + " ret:  " + result;
         }
 
         public void UlozSoubor(GString cesta, byte[] data)
         {
-            File.WriteAllBytes((string)cesta, data);
+            File.WriteAllBytes(cesta, data);
         }
 
         /// <summary>
@@ -200,9 +200,9 @@ namespace Telvovio.Psr.Server
         public byte[] NacteSoubor(GString cesta, GString info)
         {
             byte[] content = null;
-            if (File.Exists((string)cesta))
+            if (File.Exists(cesta))
             {
-                content = File.ReadAllBytes((string)cesta);
+                content = File.ReadAllBytes(cesta);
             }
             else
             {
@@ -219,13 +219,13 @@ namespace Telvovio.Psr.Server
         {
             try
             {
-                if (File.Exists((string)cestaXml))
+                if (File.Exists(cestaXml))
                 {
-                    File.Delete((string)cestaXml);
+                    File.Delete(cestaXml);
                 }
-                if (File.Exists((string)cestaPDf))
+                if (File.Exists(cestaPDf))
                 {
-                    File.Delete((string)cestaPDf);
+                    File.Delete(cestaPDf);
                 }
             }
             catch
@@ -238,11 +238,11 @@ namespace Telvovio.Psr.Server
             GString vystup = GString.Null;
             // Backslashes become forward slashes so the paths built later with "/" stay
             // consistent.
-            GString pathTemp = (GString)GTempFiles.GetTempDirectory().Replace(@"\", @"/");
+            GString pathTemp = GTempFiles.GetTempDirectory().Replace(@"\", @"/");
             vystup = pathTemp + directoryName;
-            if (!Directory.Exists((string)vystup))
+            if (!Directory.Exists(vystup))
             {
-                Directory.CreateDirectory((string)vystup);
+                Directory.CreateDirectory(vystup);
             }
             return vystup;
         }

@@ -28,7 +28,7 @@ namespace Telvovio.Psr.Server
             SetOrPrepareConfig(rq.Data);
             // The service class and payload go through unchanged; the result is boxed to object
             // whatever the bus returns.
-            return this.StartMakeCall<GPsrRequestDto<GPsrCepCallServiceDto>,object>(rq, (prxy) => (object)prxy.CallService(rq.Data.UPsrRequest.ServiceClass, rq.Data.UPsrRequest.CepRequest));
+            return this.StartMakeCall<GPsrRequestDto<GPsrCepCallServiceDto>,object>(rq, (prxy) => prxy.CallService(rq.Data.UPsrRequest.ServiceClass, rq.Data.UPsrRequest.CepRequest));
         }
     }
 

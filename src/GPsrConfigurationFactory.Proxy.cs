@@ -95,7 +95,7 @@ namespace Telvovio.Psr.Server
           this.PsrConfig.HTTP_ProxyLogin = gin_upsr_prsxu;
 
         IPasswordSecret secret = GServiceCatalog.Mediate<IGSecuredVault>().GetPasswordSecret("gin_upsr_prsxp");
-        if (((IExistable)secret).Exists)
+        if (secret.Exists)
         {
           string gin_upsr_prsxp = secret.Secret;
           if (gin_upsr_prsxp != null && gin_upsr_prsxp != string.Empty)

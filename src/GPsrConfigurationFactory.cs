@@ -57,7 +57,7 @@ namespace Telvovio.Psr.Server
       // The folder is resolved once and cached in the config; later calls return the cached value.
       if (this.PsrConfig.TempDir == null)
       {
-        string compoundFilePath = (string)null;
+        string compoundFilePath = null;
         GTempFiles.GetTempDirectory();
         string parameter = this.ServerContext.GetConfiguration().GetParameter("SK-temp-path-log-file", (string)null);
         if (parameter != null && !string.IsNullOrEmpty(parameter))
@@ -98,11 +98,11 @@ namespace Telvovio.Psr.Server
       {
         // The STS address is resolved first; GetEndpointUrl throws when its database parameter is
         // missing, which stops preparation before anything else is filled.
-        this.PsrConfig.WS_Sts_Url = (string)this.GetEndpointUrl(GPsrWsTypEnum.STS);
+        this.PsrConfig.WS_Sts_Url = this.GetEndpointUrl(GPsrWsTypEnum.STS);
         // The service type comes from the attribute on the concrete class, so the main URL depends
         // on which subclass is running.
         this.PsrConfig.WS_Typ = this.GetPsrWsTypAttribute();
-        this.PsrConfig.WS_Url = (string)this.GetEndpointUrl(this.PsrConfig.WS_Typ);
+        this.PsrConfig.WS_Url = this.GetEndpointUrl(this.PsrConfig.WS_Typ);
         this.PsrConfig.Ws_User = Environment.MachineName;
         if (this.PsrConfig.WS_Sts_Url != null)
           this.Loguj("GPsrConfigurationFactory | SetOrPrepareConfig - PsrConfig.WS_Sts_Url = " + this.PsrConfig.WS_Sts_Url);
@@ -121,15 +121,15 @@ namespace Telvovio.Psr.Server
         {
           GMailboxGinsmbxDto ginsmbxPodleMailBoxu = this.ReadMailboxGinsmbxPodleMailBoxu(false);
           if (ginsmbxPodleMailBoxu != null)
-            this.PsrConfig.WS_CertHash = (string)ginsmbxPodleMailBoxu.otisk;
+            this.PsrConfig.WS_CertHash = ginsmbxPodleMailBoxu.otisk;
         }
         else if (this.PsrConfig.Ws_Mailbox == null && this.PsrConfig.WS_CertHash == null)
         {
           GMailboxGinsmbxDto ginsmbxPodlePodStromu = this.ReadMailboxGinsmbxPodlePodStromu(this.ServerContext.GetSessionInfo().IxsSu, false);
           if (ginsmbxPodlePodStromu != null)
           {
-            this.PsrConfig.Ws_Mailbox = (string)ginsmbxPodlePodStromu.mailbox;
-            this.PsrConfig.WS_CertHash = (string)ginsmbxPodlePodStromu.otisk;
+            this.PsrConfig.Ws_Mailbox = ginsmbxPodlePodStromu.mailbox;
+            this.PsrConfig.WS_CertHash = ginsmbxPodlePodStromu.otisk;
           }
         }
         if (this.PsrConfig.Ws_Mailbox != null)
@@ -159,10 +159,10 @@ namespace Telvovio.Psr.Server
     /// <returns>Vrací GinsmbxDto - mailbox, otisk</returns>
     GMailboxGinsmbxDto Trans_ReadMailboxGinsmbxPodleMailBoxu()
     {
-      GMailboxGinsmbxDto ginsmbxPodleMailBoxu = (GMailboxGinsmbxDto)null;
+      GMailboxGinsmbxDto ginsmbxPodleMailBoxu = null;
       // Looks up one mailbox by exact name together with its certificate thumbprint; zero or
       // several matches give null.
-      IList<GMailboxGinsmbxDto> ginsmbxDtoList = new GSelectBuilder<GMailboxGinsmbxDto>().Add("mailbox", (string)null, (string[])null, false, (string)null).Add("ixs_cer", (string)null, (string[])null, false, (string)null).From("vas.ginsmbx ginsmbx", (string)null, (string[])null).AddSubselect("otisk", "vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", (string)null, (string[])null, false).Where(new GWhere("mailbox", OperatorEnum.eq, (IGDbType)new GString(this.PsrConfig.Ws_Mailbox))).Execute<GMailboxGinsmbxDto>(this.Database);
+      IList<GMailboxGinsmbxDto> ginsmbxDtoList = new GSelectBuilder<GMailboxGinsmbxDto>().Add("mailbox", null, null, false, null).Add("ixs_cer", null, null, false, null).From("vas.ginsmbx ginsmbx", null, null).AddSubselect("otisk", "vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", null, null, false).Where(new GWhere("mailbox", OperatorEnum.eq, new GString(this.PsrConfig.Ws_Mailbox))).Execute<GMailboxGinsmbxDto>(this.Database);
       if (ginsmbxDtoList.Count == 1)
         ginsmbxPodleMailBoxu = ginsmbxDtoList[0];
       return ginsmbxPodleMailBoxu;
@@ -174,8 +174,8 @@ namespace Telvovio.Psr.Server
     /// <returns>Vrací GinsmbxDto - mailbox, otisk</returns>
     GMailboxGinsmbxDto Trans_ReadMailboxGinsmbxPodlePrizMain(GString ixs_su)
     {
-      GMailboxGinsmbxDto ginsmbxPodlePrizMain = (GMailboxGinsmbxDto)null;
-      IList<GMailboxGinsmbxDto> ginsmbxDtoList = new GSelectBuilder<GMailboxGinsmbxDto>().Add("mailbox", (string)null, (string[])null, false, (string)null).Add("ixs_su", (string)null, (string[])null, false, (string)null).Add("ixs_cer", (string)null, (string[])null, false, (string)null).Add("priz_main", (string)null, (string[])null, false, (string)null).From("vas.ginsmbx ginsmbx", (string)null, (string[])null).AddSubselect("otisk", "vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", (string)null, (string[])null, false).Where(new GWhere("typ_mbx", OperatorEnum.eq, (IGDbType)new GInt16((short)50))).Where(new GWhere("aktivita", OperatorEnum.eq, (IGDbType)new GInt16((short)100))).Execute<GMailboxGinsmbxDto>(this.Database);
+      GMailboxGinsmbxDto ginsmbxPodlePrizMain = null;
+      IList<GMailboxGinsmbxDto> ginsmbxDtoList = new GSelectBuilder<GMailboxGinsmbxDto>().Add("mailbox", null, null, false, null).Add("ixs_su", null, null, false, null).Add("ixs_cer", null, null, false, null).Add("priz_main", null, null, false, null).From("vas.ginsmbx ginsmbx", null, null).AddSubselect("otisk", "vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", null, null, false).Where(new GWhere("typ_mbx", OperatorEnum.eq, new GInt16(50))).Where(new GWhere("aktivita", OperatorEnum.eq, new GInt16(100))).Execute<GMailboxGinsmbxDto>(this.Database);
       // A single active type-50 mailbox is returned whatever its SU; only when there are several
       // must one match ixs_su exactly.
       if (ginsmbxDtoList.Count == 1)
@@ -206,17 +206,14 @@ namespace Telvovio.Psr.Server
     /// <returns>Vrací GinsmbxDto - mailbox, otisk</returns>
     GMailboxGinsmbxDto Trans_ReadMailboxGinsmbxPodlePodStromu(GString ixs_su)
     {
-      GMailboxGinsmbxDto podstromu = (GMailboxGinsmbxDto)null;
+      GMailboxGinsmbxDto podstromu = null;
       GString currentIxsSu = ixs_su;
       int level = 0;
       // The walk stops at an empty SU or at the root SU "0000SS00000O"; reaching either without
       // finding a mailbox ends in the exception after the loop.
-      while (!currentIxsSu.IsNullOrEmpty && ((object)currentIxsSu).ToString() != "0000SS00000O")
+      while (!currentIxsSu.IsNullOrEmpty && currentIxsSu.ToString() != "0000SS00000O")
       {
-        Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList -  l_oCurrentIxsSu: {0}", new object[1]
-        {
-          (object) currentIxsSu
-        });
+        Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList -  l_oCurrentIxsSu: {0}", currentIxsSu);
         IList<GMailboxGinsmbxDto> ginsmbxPodleIxsSu = this.ReadMailboxGinsmbxPodleIxsSU(currentIxsSu, false);
         // Exactly one active type-50 mailbox on this SU is taken as is, without looking at
         // priz_main.
@@ -229,9 +226,9 @@ namespace Telvovio.Psr.Server
         {
           // With several mailboxes on one SU, the first with priz_main 1 wins; if none is marked,
           // the first row returned is used, so the choice then depends on query order.
-          foreach (GMailboxGinsmbxDto ginsmbxDto in (IEnumerable<GMailboxGinsmbxDto>)ginsmbxPodleIxsSu)
+          foreach (GMailboxGinsmbxDto ginsmbxDto in ginsmbxPodleIxsSu)
           {
-            if (ginsmbxDto.priz_main == (GInt16)(short)1)
+            if (ginsmbxDto.priz_main == 1)
             {
               podstromu = ginsmbxDto;
               return podstromu;
@@ -248,36 +245,21 @@ namespace Telvovio.Psr.Server
         int num1 = (GString)currentIxsSu == (GString)ginspod.ixs_nad ? 1 : 0;
         if (num1 != 0)
         {
-          Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA administrace podacího stromu - nadrizen sam sobe! SU:{0}", new object[1]
-          {
-            (object) currentIxsSu
-          });
-          throw new GNonFatalException(31955061, 31954048, new object[1]
-          {
-            (object) currentIxsSu
-          });
+          Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA administrace podacího stromu - nadrizen sam sobe! SU:{0}", currentIxsSu);
+          throw new GNonFatalException(31955061, 31954048, new object[] { currentIxsSu });
         }
         ++level;
         // A cycle longer than one step (A above B, B above A) is not caught by the self-check, so
         // a hard cap of 10000 levels ends the walk instead.
         if (level > 10000)
         {
-          Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA podivná administrace podacího stromu - nadrizen sam sobe! SU:{0}", new object[1]
-          {
-            (object) currentIxsSu
-          });
-          throw new GNonFatalException(31955062, 31954047, new object[1]
-          {
-            (object) currentIxsSu
-          });
+          Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA podivná administrace podacího stromu - nadrizen sam sobe! SU:{0}", currentIxsSu);
+          throw new GNonFatalException(31955062, 31954047, new object[] { currentIxsSu });
         }
         // Moves one level up only after the cycle checks, so each step reads the superior of the
         // SU that was just checked.
-        currentIxsSu = (GString)ginspod.ixs_nad;
-        Log.Debug((GLogString)"NadrizeneGinsmbxList:NadrizeneGinsmbxList - 23900003 l_oCurrentIxsSu: {0}", new object[1]
-        {
-          (object) currentIxsSu
-        });
+        currentIxsSu = ginspod.ixs_nad;
+        Log.Debug((GLogString)"NadrizeneGinsmbxList:NadrizeneGinsmbxList - 23900003 l_oCurrentIxsSu: {0}", currentIxsSu);
       }
       if (podstromu == null)
         throw new GException(31955063, 31954040);
@@ -290,9 +272,9 @@ namespace Telvovio.Psr.Server
     /// <returns>Vrací GinspodDto - ixs_nad, ixs_su</returns>
     GPsrGinspodDto Trans_ReadGinspod(GString ixs_su)
     {
-      this.Loguj(string.Format("ReadGinspod ixs_su:{0}", (object)ixs_su));
-      GPsrGinspodDto ginspod = (GPsrGinspodDto)null;
-      IList<GPsrGinspodDto> ginspodDtoList = new GSelectBuilder<GPsrGinspodDto>().Add("ixs_su", (string)null, (string[])null, false, (string)null).Add("ixs_nad", (string)null, (string[])null, false, (string)null).From("vas.ginspod ginspod", (string)null, (string[])null).Where(new GWhere("ixs_su", OperatorEnum.eq, (IGDbType)ixs_su)).Where(new GWhere("aktivita", OperatorEnum.eq, (IGDbType)new GInt16((short)100))).Execute<GPsrGinspodDto>(this.Database);
+      this.Loguj(string.Format("ReadGinspod ixs_su:{0}", ixs_su));
+      GPsrGinspodDto ginspod = null;
+      IList<GPsrGinspodDto> ginspodDtoList = new GSelectBuilder<GPsrGinspodDto>().Add("ixs_su", null, null, false, null).Add("ixs_nad", null, null, false, null).From("vas.ginspod ginspod", null, null).Where(new GWhere("ixs_su", OperatorEnum.eq, ixs_su)).Where(new GWhere("aktivita", OperatorEnum.eq, new GInt16(100))).Execute<GPsrGinspodDto>(this.Database);
       if (ginspodDtoList.Count == 1)
         ginspod = ginspodDtoList[0];
       else
@@ -308,7 +290,7 @@ namespace Telvovio.Psr.Server
     {
       // Returns every active type-50 mailbox of the SU, possibly empty; the caller decides which
       // one to use.
-      return (IList<GMailboxGinsmbxDto>)new GSelectBuilder<GMailboxGinsmbxDto>().Add("mailbox", (string)null, (string[])null, false, (string)null).Add("ixs_su", (string)null, (string[])null, false, (string)null).Add("ixs_cer", (string)null, (string[])null, false, (string)null).Add("priz_main", (string)null, (string[])null, false, (string)null).From("vas.ginsmbx ginsmbx", (string)null, (string[])null).AddSubselect("otisk", "vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", (string)null, (string[])null, false).Where(new GWhere("typ_mbx", OperatorEnum.eq, (IGDbType)new GInt16((short)50))).Where(new GWhere("aktivita", OperatorEnum.eq, (IGDbType)new GInt16((short)100))).Where(new GWhere("ixs_su", OperatorEnum.eq, (IGDbType)ixs_su)).Execute<GMailboxGinsmbxDto>(this.Database);
+      return new GSelectBuilder<GMailboxGinsmbxDto>().Add("mailbox", null, null, false, null).Add("ixs_su", null, null, false, null).Add("ixs_cer", null, null, false, null).Add("priz_main", null, null, false, null).From("vas.ginsmbx ginsmbx", null, null).AddSubselect("otisk", "vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", null, null, false).Where(new GWhere("typ_mbx", OperatorEnum.eq, new GInt16(50))).Where(new GWhere("aktivita", OperatorEnum.eq, new GInt16(100))).Where(new GWhere("ixs_su", OperatorEnum.eq, ixs_su)).Execute<GMailboxGinsmbxDto>(this.Database);
     }
 
     /// <summary>
@@ -319,7 +301,7 @@ namespace Telvovio.Psr.Server
     {
       // Unlike the other reads, this one has no activity or type filter, so inactive mailboxes are
       // returned too.
-      return (IList<GMailboxGinsmbxDto>)new GSelectBuilder<GMailboxGinsmbxDto>().Add("ginsmbx.mailbox", (string)null, (string[])null, false, (string)null).Add("ginsmbx.ixs_su", (string)null, (string[])null, false, (string)null).Add("ginsmbx.ixs_cer", (string)null, (string[])null, false, (string)null).Add("ginsmbx.priz_main", (string)null, (string[])null, false, (string)null).From("vas.ginsmbx ginsmbx", (string)null, (string[])null).Join("vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", (string)null, (string[])null, (IGDbType[])null).Where(new GWhere("wflscer.otisk", OperatorEnum.eq, (IGDbType)otisk)).Execute<GMailboxGinsmbxDto>(this.Database);
+      return new GSelectBuilder<GMailboxGinsmbxDto>().Add("ginsmbx.mailbox", null, null, false, null).Add("ginsmbx.ixs_su", null, null, false, null).Add("ginsmbx.ixs_cer", null, null, false, null).Add("ginsmbx.priz_main", null, null, false, null).From("vas.ginsmbx ginsmbx", null, null).Join("vas.wflscer wflscer", "ginsmbx.ixs_cer = wflscer.ixs_cer", null, null, null).Where(new GWhere("wflscer.otisk", OperatorEnum.eq, otisk)).Execute<GMailboxGinsmbxDto>(this.Database);
     }
 
     /// <summary>
@@ -330,7 +312,7 @@ namespace Telvovio.Psr.Server
     {
       // The value is wrapped in % on both sides, so it matches any mailbox name containing it; an
       // empty value matches every row.
-      return (IList<GMailboxGinsmbxDto>)new GSelectBuilder<GMailboxGinsmbxDto>().Add("ginsmbx.mailbox", (string)null, (string[])null, false, (string)null).Add("ginsmbx.ixs_su", (string)null, (string[])null, false, (string)null).Add("ginsmbx.ixs_cer", (string)null, (string[])null, false, (string)null).Add("ginsmbx.priz_main", (string)null, (string[])null, false, (string)null).From("vas.ginsmbx ginsmbx", (string)null, (string[])null).Where(new GWhere("ginsmbx.mailbox", OperatorEnum.like, (IGDbType)((GString)"%" + ico + (GString)"%"))).Execute<GMailboxGinsmbxDto>(this.Database);
+      return new GSelectBuilder<GMailboxGinsmbxDto>().Add("ginsmbx.mailbox", null, null, false, null).Add("ginsmbx.ixs_su", null, null, false, null).Add("ginsmbx.ixs_cer", null, null, false, null).Add("ginsmbx.priz_main", null, null, false, null).From("vas.ginsmbx ginsmbx", null, null).Where(new GWhere("ginsmbx.mailbox", OperatorEnum.like, "%" + ico + "%")).Execute<GMailboxGinsmbxDto>(this.Database);
     }
 
     /// <summary>
@@ -347,13 +329,13 @@ namespace Telvovio.Psr.Server
       // The STS is called with the client certificate over HTTPS, so this binding needs a
       // certificate set on the caller's channel factory.
       SecurityBindingElement element = SecurityBindingElement.CreateCertificateOverTransportBindingElement(MessageSecurityVersion.WSSecurity11WSTrust13WSSecureConversation13WSSecurityPolicy12BasicSecurityProfile10);
-      customBinding.Elements.Add((BindingElement)element);
+      customBinding.Elements.Add(element);
       // SOAP 1.2 with WS-Addressing 1.0 is used towards the STS, while the service binding below
       // uses SOAP 1.2 without addressing.
-      customBinding.Elements.Add((BindingElement)new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, System.Text.Encoding.UTF8));
+      customBinding.Elements.Add(new TextMessageEncodingBindingElement(MessageVersion.Soap12WSAddressing10, System.Text.Encoding.UTF8));
       HttpsTransportBindingElement transportElement = new HttpsTransportBindingElement();
       this.SetProxyToHttpsTransportBindingElement(transportElement);
-      customBinding.Elements.Add((BindingElement)transportElement);
+      customBinding.Elements.Add(transportElement);
       return customBinding;
     }
 
@@ -369,13 +351,13 @@ namespace Telvovio.Psr.Server
       // for protection.
       securityTokenParameters.KeyType = SecurityKeyType.BearerKey;
       securityTokenParameters.TokenType = "http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV2.0";
-      XNamespace xnamespace = (XNamespace)"http://docs.oasis-open.org/ws-sx/ws-trust/200512";
+      XNamespace xnamespace = "http://docs.oasis-open.org/ws-sx/ws-trust/200512";
       // The secondary parameters ask the STS for a bearer key, exclusive C14N and AES-256-CBC, and
       // are sent with each token request.
-      XmlElement node = new XmlDocument().ReadNode(new XElement(xnamespace + "SecondaryParameters", (object)new XElement(xnamespace + "KeyType", (object)"http://docs.oasis-open.org/ws-sx/ws-trust/200512/Bearer"), (object)new XElement(xnamespace + "CanonicalizationAlgorithm", (object)"http://www.w3.org/2001/10/xml-exc-c14n#"), (object)new XElement(xnamespace + "EncryptionAlgorithm", (object)"http://www.w3.org/2001/04/xmlenc#aes256-cbc")).CreateReader()) as XmlElement;
+      XmlElement node = new XmlDocument().ReadNode(new XElement(xnamespace + "SecondaryParameters", new XElement(xnamespace + "KeyType", "http://docs.oasis-open.org/ws-sx/ws-trust/200512/Bearer"), new XElement(xnamespace + "CanonicalizationAlgorithm", "http://www.w3.org/2001/10/xml-exc-c14n#"), new XElement(xnamespace + "EncryptionAlgorithm", "http://www.w3.org/2001/04/xmlenc#aes256-cbc")).CreateReader()) as XmlElement;
       securityTokenParameters.AdditionalRequestParameters.Add(node);
       CustomBinding issuerBinding = this.GetCertificateBinding();
-      securityTokenParameters.IssuerBinding = (Binding)issuerBinding;
+      securityTokenParameters.IssuerBinding = issuerBinding;
       securityTokenParameters.IssuerAddress = new EndpointAddress(this.PsrConfig.WS_Sts_Url);
       securityTokenParameters.IssuerMetadataAddress = new EndpointAddress(this.PsrConfig.WS_Sts_Url + "?wsdl");
       TransportSecurityBindingElement securityBindingElement = SecurityBindingElement.CreateIssuedTokenOverTransportBindingElement(securityTokenParameters);
@@ -386,17 +368,17 @@ namespace Telvovio.Psr.Server
       {
         Name = "IssuedTokenBinding",
         Elements = {
-          (BindingElement) securityBindingElement,
-          (BindingElement) new TextMessageEncodingBindingElement(MessageVersion.Soap12, System.Text.Encoding.UTF8)
+          securityBindingElement,
+          new TextMessageEncodingBindingElement(MessageVersion.Soap12, System.Text.Encoding.UTF8)
         },
         SendTimeout = new TimeSpan(0, 20, 0)
       };
       HttpsTransportBindingElement transportElement = new HttpsTransportBindingElement();
       // Raises the receive limit to int.MaxValue bytes, about 2 GB, so large replies are not
       // refused by the default limit.
-      transportElement.MaxReceivedMessageSize = (long)int.MaxValue;
+      transportElement.MaxReceivedMessageSize = int.MaxValue;
       this.SetProxyToHttpsTransportBindingElement(transportElement);
-      customBinding.Elements.Add((BindingElement)transportElement);
+      customBinding.Elements.Add(transportElement);
       this.Loguj("GetWsBinding  -  End");
       return customBinding;
     }
@@ -408,7 +390,7 @@ namespace Telvovio.Psr.Server
     /// <returns>Vrací certifikát nebo null</returns>
     protected X509Certificate2 GetCertificate(string otiskCertifikatu)
     {
-      X509Certificate2 x509Certificate2 = (X509Certificate2)null;
+      X509Certificate2 x509Certificate2 = null;
       try
       {
         this.Loguj("Získávám certifikát z úložiště");
@@ -417,7 +399,7 @@ namespace Telvovio.Psr.Server
         x509Store1.Open(OpenFlags.ReadOnly);
         // The search also returns certificates that are not valid, since validOnly is false; the
         // local machine store is searched before the current user store.
-        X509Certificate2Collection certificates1 = x509Store1.Certificates.Find(X509FindType.FindByThumbprint, (object)otiskCertifikatu, false);
+        X509Certificate2Collection certificates1 = x509Store1.Certificates.Find(X509FindType.FindByThumbprint, otiskCertifikatu, false);
         if (certificates1.Count > 0)
         {
           x509Certificate2 = certificates1[0];
@@ -428,7 +410,7 @@ namespace Telvovio.Psr.Server
           this.Loguj("Prohledávám úložiště certifikátů CurentUser");
           X509Store x509Store2 = new X509Store(StoreName.My, StoreLocation.CurrentUser);
           x509Store2.Open(OpenFlags.ReadOnly);
-          X509Certificate2Collection certificates2 = x509Store2.Certificates.Find(X509FindType.FindByThumbprint, (object)otiskCertifikatu, false);
+          X509Certificate2Collection certificates2 = x509Store2.Certificates.Find(X509FindType.FindByThumbprint, otiskCertifikatu, false);
           if (certificates2.Count > 0)
           {
             x509Certificate2 = certificates2[0];
@@ -443,10 +425,7 @@ namespace Telvovio.Psr.Server
       {
         // Any store error is wrapped with the thumbprint, written as "null" when it is missing; a
         // certificate that is not found gives null and no exception.
-        throw new GException(31955009, 31954004, ex, new object[1]
-        {
-          (object) (otiskCertifikatu == null ? "null" : otiskCertifikatu)
-        });
+        throw new GException(31955009, 31954004, ex, otiskCertifikatu == null ? "null" : otiskCertifikatu);
       }
       return x509Certificate2;
     }
@@ -460,10 +439,7 @@ namespace Telvovio.Psr.Server
       // Logging is silently skipped when the constructor found no context or log.
       if (this._ServerContext == null || this._ServerContext.Log == null)
         return;
-      this.Log.Debug((GLogString)"UPsr-Konektor:{0}", new object[1]
-      {
-        (object) msg
-      });
+      this.Log.Debug((GLogString)"UPsr-Konektor:{0}", msg);
     }
 
     /// <summary>
@@ -491,36 +467,36 @@ namespace Telvovio.Psr.Server
       switch (wsTyp)
       {
         case GPsrWsTypEnum.Podani:
-          databaseParameter = (GString)this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_eksur", (string)null);
-          serviceZkr = (GString)"EKS";
+          databaseParameter = this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_eksur", (string)null);
+          serviceZkr = "EKS";
           break;
         case GPsrWsTypEnum.STS:
-          databaseParameter = (GString)this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_stsur", (string)null);
-          serviceZkr = (GString)"STS";
+          databaseParameter = this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_stsur", (string)null);
+          serviceZkr = "STS";
           break;
         case GPsrWsTypEnum.FO_SW_INSTANCES:
-          databaseParameter = (GString)this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_eform", (string)null);
-          serviceZkr = (GString)"EForm";
+          databaseParameter = this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_eform", (string)null);
+          serviceZkr = "EForm";
           break;
         case GPsrWsTypEnum.FO_CEP:
           // Form instances and CEP share one address parameter and differ only in the short
           // service name.
-          databaseParameter = (GString)this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_eform", (string)null);
-          serviceZkr = (GString)"Cep";
+          databaseParameter = this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_eform", (string)null);
+          serviceZkr = "Cep";
           break;
         case GPsrWsTypEnum.SERVICES:
-          databaseParameter = (GString)this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_ident", (string)null);
-          serviceZkr = (GString)"Identity";
+          databaseParameter = this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_ident", (string)null);
+          serviceZkr = "Identity";
           break;
         case GPsrWsTypEnum.G2G:
-          databaseParameter = (GString)this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_g2gur", (string)null);
-          serviceZkr = (GString)"G2G";
+          databaseParameter = this.ServerContext.GetConfiguration().GetDatabaseParameter("gin_upsr_g2gur", (string)null);
+          serviceZkr = "G2G";
           break;
       }
-      this.Loguj((string)((GString)"GetEndpointUrl - serviceZkr : " + serviceZkr + (GString)" | url : " + databaseParameter));
+      this.Loguj("GetEndpointUrl - serviceZkr : " + serviceZkr + " | url : " + databaseParameter);
       // A service type without a case here, or a missing database parameter, leaves the URL null
       // and throws.
-      if (((GDbType)databaseParameter).IsNull)
+      if (databaseParameter.IsNull)
         throw new GException(31955010, 31954009);
       return databaseParameter;
     }
@@ -557,7 +533,7 @@ namespace Telvovio.Psr.Server
         if (customAttribute is IPsrWsTypAttribute)
           return (IPsrWsTypAttribute)customAttribute;
       }
-      return (IPsrWsTypAttribute)null;
+      return null;
     }
     #endregion
   }

@@ -17,7 +17,7 @@ namespace Telvovio.Psr.Server
             // The config is set before the proxy call, which forwards the service class and the
             // request unchanged.
             return StartMakeCall<GPsrRequestDto<GPsrEFormCallServiceDto>, Object>(rq, (prxy) =>
-               (object)prxy.CallService(rq.Data.UPsrRequest.ServiceClass, rq.Data.UPsrRequest.EFormRequest));
+               prxy.CallService(rq.Data.UPsrRequest.ServiceClass, rq.Data.UPsrRequest.EFormRequest));
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Telvovio.Psr.Server
                 issuedSecurityTokenParameters.KeyType = System.IdentityModel.Tokens.SecurityKeyType.BearerKey;
                 issuedSecurityTokenParameters.TokenType = "http://docs.oasis-open.org/wss/oasis-wss-saml-token-profile-1.1#SAMLV2.0";
 
-                XNamespace xnmp = (XNamespace)"http://docs.oasis-open.org/ws-sx/ws-trust/200512";
+                XNamespace xnmp = "http://docs.oasis-open.org/ws-sx/ws-trust/200512";
                 // SecondaryParameters are added to any token request this binding makes: bearer
                 // key type, exclusive canonicalization and AES-256-CBC encryption.
                 var parameters = new XElement(xnmp + "SecondaryParameters",

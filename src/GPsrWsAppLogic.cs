@@ -89,7 +89,7 @@ namespace Telvovio.Psr.Server
             // one.
             if (stsTokenStr != GString.Null && !stsTokenStr.IsNullOrEmpty)
             {
-                sToken = DeserializeToken((string)stsTokenStr);
+                sToken = DeserializeToken(stsTokenStr);
                 if (sToken != null)
                 {
                     GDateTime ex;
@@ -403,7 +403,7 @@ namespace Telvovio.Psr.Server
         internal static void ZipAndUpdate(GDatabase database, string sql, GString StsTokenStr, GString mailbox, GString upvs_user, GString upvs_service)
         {
             try {
-                byte[] data = GPsrZip.Zip((string)StsTokenStr);
+                byte[] data = GPsrZip.Zip(StsTokenStr);
                 Stream stream = new MemoryStream(data);
                 database.SQL.UpdateBlob(sql, stream, mailbox, upvs_user, upvs_service);
             }
