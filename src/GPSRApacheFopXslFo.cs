@@ -18,7 +18,7 @@ namespace Telvovio.Psr.Server
         {
             string targetXML = System.Text.Encoding.UTF8.GetString(bytes);
             System.Web.HttpUtility.HtmlDecode(targetXML);
-            var aaaag = GPsrEFormXmlUtils.ProzeneStringXDocumentem(targetXML);
+            GPsrEFormXmlUtils.ProzeneStringXDocumentem(targetXML);
 
             return null;
         }
@@ -28,8 +28,6 @@ namespace Telvovio.Psr.Server
         /// </summary>
         private GString PrepareConfig()
         {
-            GString ret = GString.Null;
-
             GString FopTempConfig = @"fop.xconf";
             JsCodeToFormUtils repo = new JsCodeToFormUtils();
             GString bytesConfig = repo.LoadJsFileToForm(@"fop.xconf");
@@ -43,7 +41,6 @@ namespace Telvovio.Psr.Server
         }
         private GString PrepareTempFont()
         {
-            GString ret = GString.Null;
             GString FopTemFontCache = "fop-fonts.cache";
             string tmpDir = GTempFiles.GetTempDirectory();
             tmpDir = tmpDir.Replace(@"\", @"/");

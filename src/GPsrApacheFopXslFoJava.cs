@@ -57,9 +57,7 @@ namespace Telvovio.Psr.Server
         {
             string result = "Zacatek";
             int exitCode = 99999;
-            string cestaKBataku = "";
-
-            cestaKBataku = HttpContext.Current.Request.MapPath("~/Gin/Psr/App_Lib/ApacheFop/v1");
+            string cestaKBataku = HttpContext.Current.Request.MapPath("~/Gin/Psr/App_Lib/ApacheFop/v1");
             string pomocAr = "";
             string workingDirectory = "";
             result = "foldery zalozeny";

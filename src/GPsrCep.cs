@@ -3,8 +3,6 @@ using Telvovio.General.ApplicationInterface;
 using Telvovio.Psr.Interface;
 using Telvovio.Psr.Interface.UPVSRefCepService;
 using System;
-using GData = Telvovio.Psr.Interface.UPVSRefCepService;
-using GData2 = Telvovio.Psr.Interface.UPVSRefECEP;
 
 namespace Telvovio.Psr.Server
 {

@@ -242,8 +242,7 @@ namespace Telvovio.Psr.Server
         GPsrGinspodDto ginspod = this.ReadGinspod(currentIxsSu, false);
         // An SU recorded as its own superior would make the loop repeat forever, so this case is
         // rejected at once with a non-fatal error naming the SU.
-        int num1 = (GString)currentIxsSu == (GString)ginspod.ixs_nad ? 1 : 0;
-        if (num1 != 0)
+        if (currentIxsSu == ginspod.ixs_nad)
         {
           Log.Debug((GLogString)"PSR NadrizeneGinsmbxList:NadrizeneGinsmbxList  - CHYBA administrace podacího stromu - nadrizen sam sobe! SU:{0}", currentIxsSu);
           throw new GNonFatalException(31955061, 31954048, new object[] { currentIxsSu });
@@ -449,7 +448,7 @@ namespace Telvovio.Psr.Server
     /// <returns>URL adresa serveru</returns>
     internal GString GetEndpointUrl(GPsrWsTypEnum wsTyp)
     {
-      GString serviceZkr = new GString();
+      GString serviceZkr;
       return this.GetEndpointUrl(wsTyp, out serviceZkr);
     }
 

@@ -608,7 +608,7 @@ namespace Telvovio.Psr.Server
 						bytes = new byte[stream.Length];
 						// The count from a single Read is not checked, so this assumes the stream
 						// returns all bytes in one call.
-						int i = stream.Read(bytes, 0, (int)stream.Length);
+						stream.Read(bytes, 0, (int)stream.Length);
 					}
 				}
 			}

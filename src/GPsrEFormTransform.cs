@@ -52,7 +52,7 @@ namespace Telvovio.Psr.Server
                     case CreateEfromEnumType.cet_EditableAndPdf:
                         return CreatePdfEform(islReq);
                     default:
-                        return CreateSimpleHtmlEform(islReq); ;
+                        return CreateSimpleHtmlEform(islReq);
                 }
 
 
@@ -467,8 +467,7 @@ namespace Telvovio.Psr.Server
         {
             try
             {
-                OriginalSignedData originalData = null;
-                originalData = GPsrUtilsStatic.GetFormFromAsic(bytes);
+                OriginalSignedData originalData = GPsrUtilsStatic.GetFormFromAsic(bytes);
                 if (originalData != null)
                 {
                     byte[] retBytes = GPsrUtilsStatic.GetDataFromOriginalSignedData(originalData.Data);
@@ -548,8 +547,7 @@ namespace Telvovio.Psr.Server
             // máme metadata?
             if (GPsrEFormProvaider.JeSouborVGinisDB(eFormRow.ixb_xml_mtd))
             {
-                byte[] bytesMta = null;
-                bytesMta = provider.GetEformFileFromEle(eFormRow, GEformTemplaFileteUPVSEnum.etfuTyp_PopisVstupuVystupu);
+                byte[] bytesMta = provider.GetEformFileFromEle(eFormRow, GEformTemplaFileteUPVSEnum.etfuTyp_PopisVstupuVystupu);
                 GetMetadataInfo(bytesMta, mtdConf);
             }
 
@@ -691,7 +689,7 @@ namespace Telvovio.Psr.Server
             int idx = html.IndexOf(strToFind);
             if (idx > 0)
             {
-                html = html.Insert(idx + strToFind.Length, "\n\n" + js); ;
+                html = html.Insert(idx + strToFind.Length, "\n\n" + js);
             }
             return Encoding.UTF8.GetBytes(html);
         }
