@@ -30,10 +30,10 @@ namespace Telvovio.Psr.Server
         {
             GString FopTempConfig = @"fop.xconf";
             JsCodeToFormUtils repo = new JsCodeToFormUtils();
-            GString bytesConfig = repo.LoadJsFileToForm(@"fop.xconf");
+            GString configText = repo.LoadJsFileToForm(@"fop.xconf");
             GString tempFont = PrepareTempFont();
-            bytesConfig = bytesConfig.Value.Replace("FopReplaceCachePath", tempFont);
-            byte[] arrConfig = Encoding.UTF8.GetBytes(bytesConfig);
+            configText = configText.Value.Replace("FopReplaceCachePath", tempFont);
+            byte[] arrConfig = Encoding.UTF8.GetBytes(configText);
 
             GString confFile = GTempFiles.GetTempDirectory() + FopTempConfig;
             System.IO.File.WriteAllBytes(confFile, arrConfig);
